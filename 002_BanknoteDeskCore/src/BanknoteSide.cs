@@ -1,0 +1,13 @@
+namespace BanknoteDesk.Core;
+
+/// <summary>
+/// Which face or part of a note an image shows.
+/// </summary>
+public enum BanknoteSide
+{
+    Front,
+    Back,
+    Watermark,
+    Detail,
+    Other
+}

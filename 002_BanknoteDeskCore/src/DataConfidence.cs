@@ -1,0 +1,11 @@
+namespace BanknoteDesk.Core;
+
+/// <summary>
+/// Confidence attached to catalogue data.
+/// </summary>
+public enum DataConfidence
+{
+    Low,
+    Medium,
+    High
+}

@@ -1,0 +1,12 @@
+namespace BanknoteDesk.Core;
+
+/// <summary>
+/// Rights review state of a media file.
+/// </summary>
+public enum MediaRightsStatus
+{
+    Candidate,
+    RightsToCheck,
+    Approved,
+    Rejected
+}

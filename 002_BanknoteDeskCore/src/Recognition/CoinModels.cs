@@ -1,0 +1,11 @@
+namespace BanknoteDesk.Core.Recognition;
+
+/// <summary>
+/// Similarity is stored as given; nothing here fixes its range or whether higher means closer.
+/// </summary>
+public record CoinMatch(Guid CoinTypeId, double Similarity);
+
+// A coin type with the image paths of its two sides
+// (obverse = head/arms, reverse = value/date).
+public record CoinSidedEntry(Guid CoinTypeId,
+    IReadOnlyList<string> ObversePaths, IReadOnlyList<string> ReversePaths);

@@ -1,0 +1,21 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace BanknoteDesk.App.ViewModels;
+
+public partial class RelatedCoinItem : ObservableObject
+{
+    /// <summary>
+    /// The key that OpenRelatedCommand receives when this item is opened.
+    /// </summary>
+    [ObservableProperty]
+    public partial Guid Id { get; set; }
+
+    [ObservableProperty]
+    public partial string? ImagePath { get; set; }
+
+    [ObservableProperty]
+    public partial string? Title { get; set; }
+
+    [ObservableProperty]
+    public partial string? Subtitle { get; set; }
+}
