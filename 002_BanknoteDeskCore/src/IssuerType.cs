@@ -10,5 +10,6 @@ public enum IssuerType
     Treasury,
     State,
     Military,
-    Revolutionary
+    Revolutionary,
+    Bank
 }

@@ -59,7 +59,7 @@ public class BanknoteImporter
             var category = ParseCategory(row.BanknoteCategory, row.Issuer);
             // NeverIssued can only come from an explicit category value, since inference never
             // returns it; such rows are neither imported nor stored for later attachment.
-            if (category == BanknoteCategory.NeverIssued)
+            if (category == BanknoteCategory.EssaySpecimen)
             {
                 result.Report.Excluded++;
                 result.Report.AddAnomaly(typeCode, "jamais émis (essai/spécimen) — exclu du catalogue");
@@ -99,9 +99,9 @@ public class BanknoteImporter
 
                 // Standardized enums, inferred from the archival source.
                 BanknoteCategory = category,
-                RarityLevel = ParseEnum(row.RarityLevel, RarityLevel.Undetermined),
-                ReviewStatus = ParseEnum(row.ReviewStatus, ReviewStatus.Draft),
-                DataConfidence = ParseEnum(row.DataConfidence, DataConfidence.Moderate),
+                RarityLevel = ParseEnum(row.RarityLevel, RarityLevel.Unknown),
+                ReviewStatus = ParseEnum(row.ReviewStatus, ReviewStatus.NeedsReview),
+                DataConfidence = ParseEnum(row.DataConfidence, DataConfidence.Medium),
             };
 
             // Resolve dimension entities by name (creates them once, then reuses).
@@ -129,7 +129,7 @@ public class BanknoteImporter
                 var source = new Source
                 {
                     Id = StableGuid("source:" + typeCode),
-                    SourceType = SourceType.ArchitecturalDatabase,
+                    SourceType = SourceType.Archive,
                     Title = row.SourceNote ?? row.SourceUrl,
                     Url = row.SourceUrl,
                     Notes = row.SourceNote,
@@ -284,8 +284,8 @@ public class BanknoteImporter
                 PrintedYear = ParseInt(row.PrintedYear),
                 AlphabetStart = row.AlphabetStart,
                 AlphabetEnd = row.AlphabetEnd,
-                SpecimenStatus = ParseEnum(row.SpecimenStatus, SpecimenStatus.Regular),
-                RarityLevel = ParseEnum(row.RarityLevel, RarityLevel.Undetermined),
+                SpecimenStatus = ParseEnum(row.SpecimenStatus, SpecimenStatus.Issued),
+                RarityLevel = ParseEnum(row.RarityLevel, RarityLevel.Unknown),
                 IdentificationNotes = row.IdentificationNotes,
             };
             bt.Variants.Add(variant);
@@ -322,7 +322,7 @@ public class BanknoteImporter
                 LicenseType = row.LicenseType,
                 AttributionText = row.Attribution,
                 PublicationAllowed = publish,
-                RightsStatus = ParseEnum(row.RightsStatus, publish ? MediaRightsStatus.Verified : MediaRightsStatus.Unknown),
+                RightsStatus = ParseEnum(row.RightsStatus, publish ? MediaRightsStatus.Approved : MediaRightsStatus.Candidate),
             });
         }
     }
@@ -368,7 +368,7 @@ public class BanknoteImporter
         // The order of checks matters: "Trésor de la République" is Treasury because that test
         // runs first.
         if (n.Contains("assignat") || n.Contains("révolutionnaire") || n.Contains("republique") || n.Contains("république")) return IssuerType.Revolutionary;
-        if (n.Contains("état") || n.Contains("etat")) return IssuerType.GovernmentAgency;
+        if (n.Contains("état") || n.Contains("etat")) return IssuerType.State;
         // Any issuer matching none of the keywords counts as a commercial bank.
         return IssuerType.Bank;
     }
@@ -379,12 +379,12 @@ public class BanknoteImporter
         if (!string.IsNullOrWhiteSpace(raw) && TryParseEnum<BanknoteCategory>(raw, out var parsed))
             return parsed;
         // Inference runs only when the category is blank or unparseable; an issuer outside these
-        // keywords gives Uncategorized.
+        // keywords gives Unknown.
         var i = (issuer ?? "").ToLowerInvariant();
-        if (i.Contains("banque de france")) return BanknoteCategory.RegularIssue;
-        if (i.Contains("trésor") || i.Contains("tresor")) return BanknoteCategory.TreasuryIssue;
+        if (i.Contains("banque de france")) return BanknoteCategory.BanqueDeFrance;
+        if (i.Contains("trésor") || i.Contains("tresor")) return BanknoteCategory.Tresor;
         if (i.Contains("assignat")) return BanknoteCategory.Assignat;
-        return BanknoteCategory.Uncategorized;
+        return BanknoteCategory.Unknown;
     }
 
     /// <summary>Best-effort enum parsing: trims, case-insensitive by name or integer; returns fallback on failure.</summary>

@@ -1,10 +1,5 @@
 namespace BanknoteDesk.Core.Licensing;
 
-/// <summary>
-/// Any mode except Locked unlocks the app, as IsUnlocked shows.
-/// </summary>
-public enum LicenseMode { Locked, Trial, Licensed }
-
 public class LicenseState
 {
     public LicenseMode Mode { get; set; }

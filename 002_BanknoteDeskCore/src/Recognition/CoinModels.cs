@@ -9,3 +9,6 @@ public record CoinMatch(Guid CoinTypeId, double Similarity);
 // (obverse = head/arms, reverse = value/date).
 public record CoinSidedEntry(Guid CoinTypeId,
     IReadOnlyList<string> ObversePaths, IReadOnlyList<string> ReversePaths);
+
+// A coin type with one of its image paths.
+public record CoinImageEntry(Guid CoinTypeId, string ImagePath);

@@ -285,7 +285,7 @@ public class CatalogueService : ICatalogueService
             Side = side,
             FilePath = image.LocalPath,
             Sha256 = image.Sha256,
-            RightsStatus = MediaRightsStatus.ValidatedForPublication,
+            RightsStatus = MediaRightsStatus.Approved,
             PublicationAllowed = false
         });
         await _db.SaveChangesAsync(ct);

@@ -139,10 +139,10 @@ namespace BanknoteDesk.Services.Catalogue
             if (o.CollectorNotes is not null) t.CollectorNotes = o.CollectorNotes;
 
             // A dedicated uploaded image replaces the obverse/reverse media views for this type.
-            if (o.ObverseImageCleared) t.Media.RemoveAll(m => m.Side == BanknoteSide.Obverse);
-            else if (!string.IsNullOrWhiteSpace(o.ObverseImagePath)) SetMedia(t, BanknoteSide.Obverse, o.ObverseImagePath!);
-            if (o.ReverseImageCleared) t.Media.RemoveAll(m => m.Side == BanknoteSide.Reverse);
-            else if (!string.IsNullOrWhiteSpace(o.ReverseImagePath)) SetMedia(t, BanknoteSide.Reverse, o.ReverseImagePath!);
+            if (o.ObverseImageCleared) t.Media.RemoveAll(m => m.Side == BanknoteSide.Front);
+            else if (!string.IsNullOrWhiteSpace(o.ObverseImagePath)) SetMedia(t, BanknoteSide.Front, o.ObverseImagePath!);
+            if (o.ReverseImageCleared) t.Media.RemoveAll(m => m.Side == BanknoteSide.Back);
+            else if (!string.IsNullOrWhiteSpace(o.ReverseImagePath)) SetMedia(t, BanknoteSide.Back, o.ReverseImagePath!);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace BanknoteDesk.Services.Catalogue
                 Side = side,
                 FilePath = path,
                 PublicationAllowed = false,
-                RightsStatus = MediaRightsStatus.PendingReview,
+                RightsStatus = MediaRightsStatus.RightsToCheck,
             });
         }
 

@@ -145,7 +145,7 @@ public class CollectionService : ICollectionService
         // Same shape as the full list, restricted to items with the for-sale status.
         var items = await _db.CollectionItems.AsNoTracking()
             .Include(c => c.Media)
-            .Where(c => c.Status == CoinStatus.ForSale)
+            .Where(c => c.Status == CollectionStatus.ForSale)
             .OrderByDescending(c => c.CreatedAt)
             .ToListAsync(ct);
         await _resolver.AttachAsync(items, ct);

@@ -38,7 +38,7 @@ public class DashboardService : IDashboardService
         // recent acquisition can show its own photo first.
         var items = await _user.CollectionItems
             .AsNoTracking()
-            .Where(c => c.Status == CoinItemStatus.Owned || c.Status == CoinItemStatus.Sold)
+            .Where(c => c.Status == CollectionStatus.Collection || c.Status == CollectionStatus.Sold)
             .Include(c => c.Media)
             .ToListAsync(ct);
 
@@ -70,7 +70,7 @@ public class DashboardService : IDashboardService
         // dated entries only. They stay null when none are dated.
         var years = items.Select(c => YearOf(c.CatalogType)).Where(y => y.HasValue).Select(y => y!.Value).ToList();
 
-        var periodsCollection = items.Select(c => c.CatalogType?.BanknoteCategory ?? BanknoteCategory.Other).ToList();
+        var periodsCollection = items.Select(c => c.CatalogType?.BanknoteCategory ?? BanknoteCategory.Unknown).ToList();
         // CataloguePercent counts each catalogue type once, however many copies are held. For
         // example, 5 distinct types out of 12 catalogue types gives 41.67, which rounds to 42. It
         // is 0 when the catalogue is empty, which avoids a division by zero.
@@ -118,7 +118,7 @@ public class DashboardService : IDashboardService
                     YearOf(c.CatalogType),
                     null,
                     c.CreatedAt,
-                    c.Media.FirstOrDefault()?.FilePath ?? c.CatalogType?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.FilePath ?? c.CatalogType?.Media.FirstOrDefault()?.FilePath,
+                    c.Media.FirstOrDefault()?.FilePath ?? c.CatalogType?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath ?? c.CatalogType?.Media.FirstOrDefault()?.FilePath,
                     c.PurchaseDate))
                 .ToList(),
             BasedOnCatalogue = basedOnCatalogue,
@@ -167,13 +167,13 @@ public class DashboardService : IDashboardService
     /// <summary>Catégorie → couleur d'histogramme : un ton par période.</summary>
     private static readonly Dictionary<BanknoteCategory, string> CategoryColors = new()
     {
-        [BanknoteCategory.Ancient] = "#2C7FDC",     // the site blue
-        [BanknoteCategory.Medieval] = "#86BB78", // the site green
-        [BanknoteCategory.Renaissance] = "#F16D50", // the site salmon
-        [BanknoteCategory.Modern] = "#67AEF1",    // the site light blue
-        [BanknoteCategory.Oriental] = "#C2A15A",  // ancient gold, warm
-        [BanknoteCategory.Colonial] = "#9C7BD1",  // the site violet
-        [BanknoteCategory.Other] = DefaultColor,
+        [BanknoteCategory.BanqueDeFrance] = "#2C7FDC",     // the site blue
+        [BanknoteCategory.Tresor] = "#86BB78", // the site green
+        [BanknoteCategory.Assignat] = "#F16D50", // the site salmon
+        [BanknoteCategory.NationalIssue] = "#67AEF1",    // the site light blue
+        [BanknoteCategory.Exceptional] = "#C2A15A",  // ancient gold, warm
+        [BanknoteCategory.EssaySpecimen] = "#9C7BD1",  // the site violet
+        [BanknoteCategory.Unknown] = DefaultColor,
     };
 
     private const string DefaultColor = "#C7CDD6";
@@ -196,7 +196,7 @@ public class DashboardService : IDashboardService
     {
         // Takes the first match in list order, so the featured note depends on the order in which
         // the catalogue types were loaded. Returns null when no type has any image.
-        var withObverse = catalogueTypes.FirstOrDefault(x => x.Media.Any(i => i.Side == BanknoteSide.Obverse))
+        var withObverse = catalogueTypes.FirstOrDefault(x => x.Media.Any(i => i.Side == BanknoteSide.Front))
                        ?? catalogueTypes.FirstOrDefault(x => x.Media.Any());
 
         return withObverse is null ? null : BuildFeatured(withObverse);
@@ -205,10 +205,10 @@ public class DashboardService : IDashboardService
     private static FeaturedCoin BuildFeatured(BanknoteType t)
     {
         // Préférer la face avers ; se rabattre sur n'importe laquelle faute d'une.
-        var front = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? t.Media.FirstOrDefault();
+        var front = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? t.Media.FirstOrDefault();
         // The reverse image is looked up by side only and stays null when there is none. The front
         // image, by contrast, can fall back to any side.
-        var reverse = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
+        var reverse = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         var dates = FormatDates(t.IssueStartDate, t.IssueEndDate);
         // The label is built only when both measurements exist, for example "150 × 75 mm".
         // Otherwise it is null.
@@ -220,7 +220,7 @@ public class DashboardService : IDashboardService
 
         return new FeaturedCoin(
             t.Id,
-            string.IsNullOrWhiteSpace(t.Title) ? CatalogTerms.Category(BanknoteCategory.Other) : t.TitleLocalized,
+            string.IsNullOrWhiteSpace(t.Title) ? CatalogTerms.Category(BanknoteCategory.Unknown) : t.TitleLocalized,
             string.Join(" — ", new[] { t.DenominationLocalized, t.IssuerLocalized, dates }
                 .Where(s => !string.IsNullOrWhiteSpace(s))),
             t.IssuerLocalized,

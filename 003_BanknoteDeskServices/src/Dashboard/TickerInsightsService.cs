@@ -1,3 +1,4 @@
+using BanknoteDesk.Core;
 using BanknoteDesk.Core.Dashboard;
 using BanknoteDesk.Core.Entities;
 using BanknoteDesk.Data;
@@ -28,7 +29,7 @@ public class TickerInsightsService : ITickerInsightsService
         // Distinct keeps one id per type however many copies are held.
         var ownedIds = (await _user.CollectionItems.AsNoTracking()
                 .Where(c => c.CatalogItemId != null &&
-                            (c.Status == OwnershipStatus.Owned || c.Status == OwnershipStatus.Completed))
+                            (c.Status == CollectionStatus.Collection || c.Status == CollectionStatus.Duplicate))
                 .Select(c => c.CatalogItemId!.Value)
                 .Distinct().ToListAsync(ct))
             .ToHashSet();

@@ -1,4 +1,5 @@
 using System.Text;
+using BanknoteDesk.Core;
 using BanknoteDesk.Core.Catalogue;
 using BanknoteDesk.Core.Entities;
 using BanknoteDesk.Core.Search;
@@ -92,7 +93,7 @@ public class CoinSearchService : ISearchService
     }
 
     /// <summary>Minuscules, accents retirés : « l'or » sert aussi de début de « l'orang-outan ».</summary>
-    private static string Normalize(string text)
+    internal static string Normalize(string text)
     {
         var sb = new StringBuilder(text.Length);
         foreach (var c in text.Normalize(NormalizationForm.FormD))
