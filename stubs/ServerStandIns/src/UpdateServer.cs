@@ -32,7 +32,7 @@ public static class UpdateServer
                 .Select(x => new Package(x.Match.Groups[1].Value, x.Match.Groups[2].Value,
                     $"{request.Scheme}://{request.Host}/updates/files/{Uri.EscapeDataString(Path.GetFileName(x.File))}",
                     Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(x.File))),
-                    File.Exists(x.File + ".txt") ? File.ReadAllText(x.File + ".txt") : null))
+                    File.Exists(x.File + ".txt") ? File.ReadAllText(x.File + ".txt").Trim() : null))
                 .ToList();
             var release = newest.FirstOrDefault(p => p.PackageId == "BanknoteDesk");
             return Results.Json(new
