@@ -1,7 +1,7 @@
 using BanknoteDesk.Core;
 using BanknoteDesk.Core.Entities;
 using BanknoteDesk.Core.Pdf;
-using FenviDex.Localization;
+using DeskSuite.Localization;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -247,7 +247,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                     {
                         // The attribution list is passed as the format argument of the localized
                         // "PdfImages" text.
-                        col.Item().Text(FenviDex.Localization.Localizer.Current.Format(
+                        col.Item().Text(DeskSuite.Localization.Localizer.Current.Format(
                             "PdfImages", string.Join(" ; ", attributions))).FontSize(8).FontColor(Muted);
                     }
                 });
@@ -441,9 +441,9 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     {
         var result = new List<MediaAsset>();
         if (t == null) return result;
-        var recto = PickSide(t, BanknoteSide.Recto);
+        var recto = PickSide(t, BanknoteSide.Front);
         if (recto != null) result.Add(recto);
-        var verso = PickSide(t, BanknoteSide.Verso);
+        var verso = PickSide(t, BanknoteSide.Back);
         if (verso != null) result.Add(verso);
         // The fallback to any side runs only when neither recto nor verso was found. It follows
         // the same publication preference.
