@@ -16,7 +16,7 @@ public partial class WikimediaClient
         // The search runs only in namespace 6, which is file pages. The request asks for the
         // original URL, a 600px thumbnail and extmetadata in a single call, and "%7C" is the
         // encoded pipe that separates the iiprop values.
-        var url = $"{ApiBase}?action=query&generator=search" +
+        var url = $"{Environment.GetEnvironmentVariable("BANKNOTEDESK_WIKIMEDIA_API") ?? ApiBase}?action=query&generator=search" +
                   $"&gsrsearch={Uri.EscapeDataString(query)}&gsrnamespace=6&gsrlimit={limit}" +
                   "&prop=imageinfo&iiprop=url%7Cextmetadata&iiurlwidth=600&format=json";
         var body = await _http.GetStringAsync(url, ct);
