@@ -395,9 +395,8 @@ public class BanknoteImporter
     {
         value = default;
         if (string.IsNullOrWhiteSpace(raw)) return false;
-        // Enum.TryParse also accepts numeric strings and comma-separated flag names, so "5" can
-        // parse here even when 5 is not a defined member.
-        if (Enum.TryParse<T>(raw.Trim(), ignoreCase: true, out value)) return true;
+        // Enum.TryParse also accepts numeric strings, so only a defined member counts.
+        if (Enum.TryParse<T>(raw.Trim(), ignoreCase: true, out value) && Enum.IsDefined(value)) return true;
         // Integer text is accepted only when it maps to a defined member; "99" for an enum without
         // 99 falls back.
         if (int.TryParse(raw.Trim(), out int i) && Enum.IsDefined(typeof(T), i)) { value = (T)(object)i; return true; }
