@@ -33,7 +33,8 @@ namespace BanknoteDesk.App.Bootstrap;
 
 public static class ServiceConfiguration
 {
-    public static IServiceProvider Build()
+    /// <summary>Registers everything in services (a new collection when none is given) and builds the provider.</summary>
+    public static IServiceProvider Build(IServiceCollection? services = null)
     {
         var paths = new AppPaths();
         // Runs before any service is registered, so every context later opens databases that have
@@ -44,7 +45,7 @@ public static class ServiceConfiguration
         ImagePathResolver.ImagesRoot = paths.ImagesDir;
         CoinPdfGenerator.ImagesRoot = paths.ImagesDir;
 
-        var services = new ServiceCollection();
+        services ??= new ServiceCollection();
 
         services.AddSingleton(paths);
         // Contexts are transient, so each consumer gets its own short-lived context and no change

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using DeskSuite.Localization;
 using BanknoteDesk.App.Services;
 using BanknoteDesk.Core;
+using BanknoteDesk.Core.BanknoteCatalog;
 using BanknoteDesk.Core.Catalogue;
 using BanknoteDesk.Core.Collection;
 using BanknoteDesk.Core.Entities;
@@ -44,7 +45,8 @@ public partial class CatalogueViewModel : ViewModelBase
 
     private static readonly BanknoteCategory[] CultureOrder =
     {
-        BanknoteCategory.Circulating, BanknoteCategory.Chinese,
+        BanknoteCategory.BanqueDeFrance, BanknoteCategory.Tresor, BanknoteCategory.Assignat,
+        BanknoteCategory.NationalIssue, BanknoteCategory.Exceptional, BanknoteCategory.EssaySpecimen,
     };
 
     private readonly Dictionary<string, BanknoteCategory> CultureMap =
@@ -180,7 +182,7 @@ public partial class CatalogueViewModel : ViewModelBase
     private async Task BuildCountryOptionsAsync()
     {
         CountryOptions.Clear();
-        var all = new CountryOption(null, 0, isAll: true);
+        var all = new CountryOption(null, 0, IsAll: true);
         CountryOptions.Add(all);
         foreach (var facet in await _catalogue.GetCountryFacetsAsync())
             CountryOptions.Add(new CountryOption(facet.Value, facet.Count));
@@ -230,11 +232,11 @@ public partial class CatalogueViewModel : ViewModelBase
             {
                 // The front image is preferred. If there is none, any image is used, so a
                 // back-only photo can still show as the obverse.
-                var img = item.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteFront) ?? item.Media.FirstOrDefault();
+                var img = item.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? item.Media.FirstOrDefault();
                 if (img is not null) _userObv[id] = img.FilePath;
             }
             if (!_userRev.ContainsKey(id) &&
-                item.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteBack) is { } rev)
+                item.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back) is { } rev)
                 _userRev[id] = rev.FilePath;
         }
 
@@ -249,7 +251,7 @@ public partial class CatalogueViewModel : ViewModelBase
         var issuers = UnionOrdered(canonical, fromDb, sort: true);
 
         AuthorityOptions.Clear();
-        var header = new AuthorityOption(AllAuthorities, isHeader: false, null, null);
+        var header = new AuthorityOption(AllAuthorities, IsHeader: false, null, null);
         AuthorityOptions.Add(header);
         foreach (var a in issuers)
             AuthorityOptions.Add(new AuthorityOption(a, false, null, null));
@@ -349,8 +351,8 @@ public partial class CatalogueViewModel : ViewModelBase
         var culture = SelectedAuthorityOption?.CultureFilter
                       ?? (CultureMap.TryGetValue(SelectedCulture, out var c) ? c : (BanknoteCategory?)null);
         return new CatalogueFilter(
-            Culture: culture,
-            Country: SelectedCountryValue, Authority: SelectedAuthorityValue,
+            Category: culture,
+            Country: SelectedCountryValue, Issuer: SelectedAuthorityValue,
             Denomination: SelectedDenomination == AllDenominations ? null : DenominationFromDisplay(SelectedDenomination),
             Period: SelectedAuthorityOption?.PeriodFilter
                     ?? (SelectedPeriod == AllPeriods ? null : CatalogTerms.PeriodFromDisplay(SelectedPeriod)),
@@ -539,8 +541,8 @@ public partial class CatalogueViewModel : ViewModelBase
         DetailObverseLegend = t.FrontDescription;
         DetailReverseLegend = t.BackDescription;
 
-        var obv = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteFront) ?? t.Media.FirstOrDefault();
-        var rev = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteBack);
+        var obv = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? t.Media.FirstOrDefault();
+        var rev = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         DetailObverseImagePath = obv?.FilePath;
         DetailReverseImagePath = rev?.FilePath;
         DetailHasReverse = rev is not null;
@@ -550,8 +552,8 @@ public partial class CatalogueViewModel : ViewModelBase
         // the user has no back photo.
         if (mine is not null)
         {
-            var myObv = mine.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteFront) ?? mine.Media.FirstOrDefault();
-            var myRev = mine.Media.FirstOrDefault(i => i.Side == BanknoteSide.BanknoteBack);
+            var myObv = mine.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? mine.Media.FirstOrDefault();
+            var myRev = mine.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
             if (myObv is not null) DetailObverseImagePath = myObv.FilePath;
             if (myRev is not null) { DetailReverseImagePath = myRev.FilePath; DetailHasReverse = true; }
         }
@@ -610,6 +612,6 @@ public partial class CatalogueViewModel : ViewModelBase
     private void AddDetailToCollection()
     {
         if (_detailId is { } id)
-            _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, catalogId: id));
+            _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, fromCoinTypeId: id));
     }
 }

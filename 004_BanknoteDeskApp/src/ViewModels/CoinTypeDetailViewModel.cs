@@ -8,6 +8,7 @@ using BanknoteDesk.Core.Collection;
 using BanknoteDesk.Core.Entities;
 using BanknoteDesk.Core.Pdf;
 using BanknoteDesk.App.Services;
+using BanknoteDesk.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace BanknoteDesk.App.ViewModels;
@@ -186,8 +187,8 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         GroupLabel = GroupNameOf(t);
 
         // Onglet Image : recto = MediaAsset.FilePath (Side = Obverse).
-        var img = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? t.Media.FirstOrDefault();
-        var rev = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
+        var img = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? t.Media.FirstOrDefault();
+        var rev = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         if (img != null)
         {
             ObverseImagePath = img.FilePath;
@@ -242,7 +243,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         RelatedCoins.Clear();
         foreach (var r in related)
         {
-            var thumb = r.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? r.Media.FirstOrDefault();
+            var thumb = r.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? r.Media.FirstOrDefault();
             RelatedCoins.Add(new RelatedCoinItem(r.Id, thumb?.FilePath, Dash(r.DenominationLocalized), CoinFormat.DateRange(r.IssueStartDate, r.IssueEndDate)));
         }
         HasRelated = RelatedCoins.Count > 0;
@@ -297,8 +298,8 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         // The estimated value is always labelled EUR, whatever the purchase currency is.
         EstimatedValueText = first.EstimatedValue.HasValue ? first.EstimatedValue.Value.ToString("N0", Fr) + " EUR" : "—";
 
-        var personalImg = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? first.Media.FirstOrDefault();
-        var personalRev = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
+        var personalImg = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? first.Media.FirstOrDefault();
+        var personalRev = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         if (personalImg != null) { ObverseImagePath = personalImg.FilePath; HasImage = true; }
         if (personalRev != null) { ReverseImagePath = personalRev.FilePath; HasReverse = true; }
     }
@@ -312,7 +313,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     private void Back() { var catalogue = ActivatorUtilities.CreateInstance<CatalogueViewModel>(_sp); _navigation.Navigate(catalogue); }
 
     [RelayCommand]
-    private void AddToCollection() => _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, catalogItemId: _id));
+    private void AddToCollection() => _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, fromCoinTypeId: _id));
 
     [RelayCommand]
     private async Task AddToFavorites()

@@ -9,7 +9,6 @@ using BanknoteDesk.Core.BanknoteCatalog;
 using BanknoteDesk.Core.Catalogue;
 using BanknoteDesk.Core.Entities;
 using BanknoteDesk.Core.Images;
-using BanknoteDesk.Data.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
@@ -105,8 +104,8 @@ public partial class CoinTypeEditViewModel : ViewModelBase
 
         // When no medium is marked Obverse, the first medium of any side is shown on the front, so
         // a single unlabelled picture still appears.
-        var obverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? type.Media.FirstOrDefault();
-        var reverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
+        var obverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? type.Media.FirstOrDefault();
+        var reverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         ObverseImagePath = obverse?.FilePath;
         ReverseImagePath = reverse?.FilePath;
 

@@ -56,9 +56,9 @@ namespace BanknoteDesk.App.ViewModels
             // WishlistLabel still reads correctly because it is computed on each read.
             _isWanted = wanted;
             // Per-user images take precedence over the shared ones.
-            ObverseImagePath = userObverse ?? t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.FilePath
+            ObverseImagePath = userObverse ?? t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath
                                ?? t.Media.FirstOrDefault()?.FilePath;
-            ReverseImagePath = userReverse ?? t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse)?.FilePath;
+            ReverseImagePath = userReverse ?? t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back)?.FilePath;
         }
     }
 }

@@ -69,17 +69,17 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         var coin = await _collection.GetByIdAsync(_coinId);
         if (coin is null) return;
 
-        _coinTypeId = coin.CoinTypeId;
-        HasLinkedType = coin.CoinTypeId != null;
+        _coinTypeId = coin.CatalogItemId;
+        HasLinkedType = coin.CatalogItemId != null;
 
-        var t = coin.CoinType;
-        var images = coin.UserMedia;
+        var t = coin.CatalogType;
+        var images = coin.Media;
         // User-supplied images win per side; catalogue media is used only when the user has none
         // for that side, so obverse and reverse can come from different sources.
-        var obverse = images.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.ImagePath
-                      ?? coin.MediaAssets.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.ImagePath;
-        var reverse = images.FirstOrDefault(i => i.Side == BanknoteSide.Reverse)?.ImagePath
-                      ?? coin.MediaAssets.FirstOrDefault(i => i.Side == BanknoteSide.Reverse)?.ImagePath;
+        var obverse = images.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath
+                      ?? t?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath;
+        var reverse = images.FirstOrDefault(i => i.Side == BanknoteSide.Back)?.FilePath
+                      ?? t?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back)?.FilePath;
 
         ObverseImagePath = obverse;
         ReverseImagePath = reverse;
@@ -88,32 +88,32 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         // Falls back through the display title, the type's country and authority, then a fixed
         // English string, so the title is never empty; the last value is not passed through L.T
         // and stays untranslated.
-        Title = FirstNonEmpty(coin.DisplayTitle, t?.Country, t?.Authority, "My banknote");
+        Title = FirstNonEmpty(t?.TitleLocalized, t?.CountryLocalized, t?.IssuerLocalized, "My banknote");
         // Blank parts are dropped and identical theme and subject appear once, e.g. "Harbour" and
         // "Harbour" give "Harbour", not "Harbour / Harbour".
-        Subtitle = string.Join(" / ", new[] { t?.PickTheme(), t?.Subject }.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct());
+        Subtitle = string.Join(" / ", new[] { t?.SeriesLocalized, t?.PrimarySubject }.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct());
         Inventory = Dash(coin.SerialNumber);
-        Authority = Dash(t?.Authority);
+        Authority = Dash(t?.IssuerLocalized);
         // Unlike the other fields this does not go through Dash, so an empty or whitespace nominal
         // value shows as blank rather than "—".
-        Denomination = t?.NominalValue ?? "—";
-        Mint = Dash(t?.Mint);
-        Date = Dash(t?.PickDate());
-        Material = Dash(t?.PickMaterial());
-        // Amounts and weights use two decimals in the current UI culture, e.g. 7.5 shows as "7,50"
-        // under a French culture.
-        Weight = Dash(t?.PickWeight() is null ? null : t.PickWeight()!.Value.ToString("0.00", Fr));
-        Axis = Dash(t?.PickAxis().HasValue == true ? t.PickAxis()!.Value.ToString() : null);
-        Grade = Dash(t?.PickGrade());
-        Reference = Dash(t?.PickCatalogRef());
+        Denomination = t?.DenominationLocalized ?? "—";
+        Mint = Dash(t?.CountryLocalized);
+        Date = Dash(!string.IsNullOrWhiteSpace(coin.PrintedDate) ? coin.PrintedDate : CoinFormat.DateRange(t?.IssueStartDate, t?.IssueEndDate));
+        Material = Dash(t?.MaterialLocalized);
+        Weight = Dash(t?.WidthMm is { } w && t.HeightMm is { } h ? $"{w} × {h} mm" : null);
+        Axis = Dash(t?.WatermarkDescription);
+        Grade = Dash(CatalogTerms.Grade(coin.GradeCode));
+        Reference = Dash(t?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);
+        // Amounts use two decimals in the current UI culture, e.g. 7.5 shows as "7,50" under a
+        // French culture.
         PurchaseText = Dash(coin.PurchasePrice?.ToString("0.00", Fr));
         PurchaseDateText = Dash(coin.PurchaseDate?.ToString("d", Fr));
         SellerText = Dash(coin.Seller);
         EstimatedValueText = Dash(coin.EstimatedValue?.ToString("0.00", Fr));
         Description = coin.Description;
         HasDescription = !string.IsNullOrWhiteSpace(coin.Description);
-        Notes = coin.Notes;
-        HasNotes = !string.IsNullOrWhiteSpace(coin.Notes);
+        Notes = coin.PersonalNotes;
+        HasNotes = !string.IsNullOrWhiteSpace(coin.PersonalNotes);
     }
 
     [RelayCommand]

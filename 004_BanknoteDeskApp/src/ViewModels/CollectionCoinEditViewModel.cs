@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using BanknoteDesk.App.Services;
 using BanknoteDesk.Core;
+using BanknoteDesk.Core.BanknoteCatalog;
 using BanknoteDesk.Core.Catalogue;
 using BanknoteDesk.Core.Collection;
 using BanknoteDesk.Core.Entities;
@@ -119,7 +120,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         LoadAsync();
     }
 
-    public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId, Guid? fromCoinTypeId, string? initialObversePhotoPath = null) =>
+    public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId = null, Guid? fromCoinTypeId = null, string? initialObversePhotoPath = null) =>
         new(coinId, fromCoinTypeId, sp.GetRequiredService<ICollectionService>(), sp.GetRequiredService<ICatalogueService>(),
            sp.GetRequiredService<IImageStorage>(), sp.GetRequiredService<ICoinPdfGenerator>(), sp.GetRequiredService<DialogService>(),
            sp.GetRequiredService<NavigationService>(), sp.GetRequiredService<NotificationService>(), sp, initialObversePhotoPath);
@@ -197,8 +198,8 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     {
         // When no obverse is tagged, the first media item of any side is used. The reverse has no
         // such fallback.
-        _obverseRefPath = (type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? type.Media.FirstOrDefault())?.FilePath;
-        _reverseRefPath = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse)?.FilePath;
+        _obverseRefPath = (type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? type.Media.FirstOrDefault())?.FilePath;
+        _reverseRefPath = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back)?.FilePath;
     }
 
     private void ApplyReferencePreview()
@@ -256,11 +257,11 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
 
         IsFavorite = coin.IsFavorite;
         // InValidation counts as owned here but is written back as InCollection.
-        IsOwned = coin.Status is CollectionStatus.InCollection or CollectionStatus.InValidation;
+        IsOwned = coin.Status is CollectionStatus.Collection or CollectionStatus.Duplicate;
         IsForSale = coin.Status == CollectionStatus.ForSale;
 
-        ObverseImagePath = coin.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.FilePath;
-        ReverseImagePath = coin.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse)?.FilePath;
+        ObverseImagePath = coin.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath;
+        ReverseImagePath = coin.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back)?.FilePath;
     }
 
     private void SetTypeHeader(BanknoteType type)
@@ -407,7 +408,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         // status is not kept through save.
         var status = IsForSale
             ? CollectionStatus.ForSale
-            : (IsOwned ? CollectionStatus.InCollection : CollectionStatus.Wanted);
+            : (IsOwned ? CollectionStatus.Collection : CollectionStatus.Wanted);
 
         var coin = new CollectionItem
         {
@@ -446,8 +447,8 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             _coinId = newId;
             // A reference image shown as preview has its picked flag false, so a new record never
             // stores the catalogue picture as its own photo.
-            await AttachImageIfPicked(_coinId.Value, BanknoteSide.Obverse, ObverseImagePath, _obversePicked);
-            await AttachImageIfPicked(_coinId.Value, BanknoteSide.Reverse, ReverseImagePath, _reversePicked);
+            await AttachImageIfPicked(_coinId.Value, BanknoteSide.Front, ObverseImagePath, _obversePicked);
+            await AttachImageIfPicked(_coinId.Value, BanknoteSide.Back, ReverseImagePath, _reversePicked);
         }
         else
         {
@@ -455,8 +456,8 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             // On update only sides the user picked, cropped or prefilled are sent to storage, so
             // an unchanged existing photo or a reference image is never stored again as a new
             // image.
-            if (_obversePicked) await AttachImageIfPicked(coin.Id, BanknoteSide.Obverse, ObverseImagePath, true);
-            if (_reversePicked) await AttachImageIfPicked(coin.Id, BanknoteSide.Reverse, ReverseImagePath, true);
+            if (_obversePicked) await AttachImageIfPicked(coin.Id, BanknoteSide.Front, ObverseImagePath, true);
+            if (_reversePicked) await AttachImageIfPicked(coin.Id, BanknoteSide.Back, ReverseImagePath, true);
         }
 
         // Falls back to the type title when there is no inventory number.

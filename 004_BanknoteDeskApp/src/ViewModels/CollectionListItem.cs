@@ -48,9 +48,9 @@ public class CollectionListItem
 
         // Order: this note's obverse image, then any of its images, then the catalog obverse, then
         // any catalog image; null when all are empty.
-        ObverseImagePath = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.FilePath
+        ObverseImagePath = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath
                            ?? c.Media.FirstOrDefault()?.FilePath
-                           ?? bt?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)?.FilePath
+                           ?? bt?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)?.FilePath
                            ?? bt?.Media.FirstOrDefault()?.FilePath;
     }
 

@@ -27,7 +27,7 @@ public record AuthorityOption(
 }
 
 /// <summary>Une option du filtre par pays du catalogue.</summary>
-public record CountryOption(string Name, int Count, bool IsAll)
+public record CountryOption(string Name, int Count, bool IsAll = false)
 {
     /// <summary>
     /// The "All countries" entry ignores Name and Count; every other entry shows the translated

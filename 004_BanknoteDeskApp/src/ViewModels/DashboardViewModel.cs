@@ -61,7 +61,7 @@ public partial class DashboardViewModel : ViewModelBase
         _sp = sp;
         // Read once at construction, so the buy banner does not change if the licence mode changes
         // while this view is open.
-        ShowBuyLicense = _sp.GetRequiredService<ILicenseEngine>().Mode == LicenseMode.TrialExpired;
+        ShowBuyLicense = _sp.GetRequiredService<ILicenseEngine>().State.TrialExpired;
         // Not awaited: the constructor returns at once and the properties keep their dash
         // placeholders until the statistics arrive.
         LoadAsync();
@@ -505,11 +505,11 @@ public partial class DashboardViewModel : ViewModelBase
         FeaturedDescription = FirstNonEmpty(c.PersonalNotes, banknote?.FrontDescription);
 
         // Photos : d'abord celles de l'amateur (fiche de collection), sinon du catalogue.
-        var obverse = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse) ?? c.Media.FirstOrDefault();
-        var reverse = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
-        var obverseAsset = banknote?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Obverse)
+        var obverse = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? c.Media.FirstOrDefault();
+        var reverse = c.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
+        var obverseAsset = banknote?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front)
                            ?? banknote?.Media.FirstOrDefault();
-        var reverseAsset = banknote?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Reverse);
+        var reverseAsset = banknote?.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         FeaturedObverseImagePath = obverse?.FilePath ?? obverseAsset?.FilePath;
         FeaturedReverseImagePath = reverse?.FilePath ?? reverseAsset?.FilePath;
         // Computed from the final path so the reverse tab appears only when either source supplied

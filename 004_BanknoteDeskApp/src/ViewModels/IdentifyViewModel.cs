@@ -227,15 +227,15 @@ public partial class IdentifyViewModel : ViewModelBase
             var entries = withImages
             .Select(t => new CoinSidedEntry(
                 t.Id,
-                t.Media.Where(i => i.Side != BanknoteDesk.Core.BanknoteSide.Reverse)
+                t.Media.Where(i => i.Side != BanknoteDesk.Core.BanknoteSide.Back)
                         .Select(i => i.FilePath).Where(p => !string.IsNullOrWhiteSpace(p)).ToList(),
-                t.Media.Where(i => i.Side != BanknoteDesk.Core.BanknoteSide.Obverse)
+                t.Media.Where(i => i.Side != BanknoteDesk.Core.BanknoteSide.Front)
                         .Select(i => i.FilePath).Where(p => !string.IsNullOrWhiteSpace(p)).ToList()))
             .ToList();
 
             // Match off the UI thread so the spinner keeps animating.
             var matches = await Task.Run(
-                () => _recognition.MatchTwoSided(obv, rev, entries, maxResults: 6));
+                () => _recognition.MatchTwoSided(obv, rev, entries, topN: 6));
 
             // Keyed on the same filtered list that built the matcher's entries, so every returned
             // id resolves here; an id that does not resolve is dropped rather than shown.

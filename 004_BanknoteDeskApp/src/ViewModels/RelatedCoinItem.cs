@@ -4,6 +4,11 @@ namespace BanknoteDesk.App.ViewModels;
 
 public partial class RelatedCoinItem : ObservableObject
 {
+    public RelatedCoinItem(Guid id, string? imagePath, string? title, string? subtitle)
+    {
+        Id = id; ImagePath = imagePath; Title = title; Subtitle = subtitle;
+    }
+
     /// <summary>
     /// The key that OpenRelatedCommand receives when this item is opened.
     /// </summary>

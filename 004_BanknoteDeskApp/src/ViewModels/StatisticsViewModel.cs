@@ -7,7 +7,6 @@ using BanknoteDesk.Core.Dashboard;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using DeskSuite.UI.Avalonia;
 using BanknoteDesk.App.Services;
 using L = BanknoteDesk.App.Services.L;
 using DeskSuite.Localization;
@@ -30,12 +29,12 @@ public partial class StatisticsViewModel : ViewModelBase
     // Couleur stable par catégorie.
     private static readonly Dictionary<BanknoteCategory, string> CategoryColors = new()
     {
-        [BanknoteCategory.Circulation] = "#2C7FDC",
-        [BanknoteCategory.Commemorative] = "#86BB78",
-        [BanknoteCategory.Piefort] = "#F16D50",
-        [BanknoteCategory.Spider] = "#67AEF1",
-        [BanknoteCategory.Other] = "#C2A15A",
-        [BanknoteCategory.Essai] = "#9C7BD1",
+        [BanknoteCategory.BanqueDeFrance] = "#2C7FDC",
+        [BanknoteCategory.Tresor] = "#86BB78",
+        [BanknoteCategory.Assignat] = "#F16D50",
+        [BanknoteCategory.NationalIssue] = "#67AEF1",
+        [BanknoteCategory.Exceptional] = "#C2A15A",
+        [BanknoteCategory.EssaySpecimen] = "#9C7BD1",
         [BanknoteCategory.Unknown] = "#C7CDD6",
     };
 

@@ -4,6 +4,8 @@ namespace BanknoteDesk.App.ViewModels;
 
 public partial class VariantItem : ObservableObject
 {
+    public VariantItem(string? name, string? details) { Name = name; Details = details; }
+
     /// <summary>
     /// Setting either property raises a change notification, so edits show up in a bound list row.
     /// </summary>

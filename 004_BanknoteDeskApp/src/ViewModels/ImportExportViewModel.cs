@@ -1,0 +1,5 @@
+namespace BanknoteDesk.App.ViewModels;
+
+public partial class ImportExportViewModel : ViewModelBase
+{
+}
