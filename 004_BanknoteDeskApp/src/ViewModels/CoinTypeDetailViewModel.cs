@@ -99,7 +99,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
 
     public ObservableCollection<RelatedCoinItem> RelatedCoins { get; } = new();
     // Numéros de référence (catalogues usuels) affichés dans l'onglet Info.
-    public List<BanknoteReferenceNumber> References { get; } = new();
+    public ObservableCollection<BanknoteReferenceNumber> References { get; } = new();
     // Identifiants externes du type, affichés dans leur propre section.
     public List<BanknoteReferenceNumber> ExternalIdentifiers { get; } = new();
     // Variantes réelles du type (BanknoteVariant), affichées pour toute pièce.
@@ -203,7 +203,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         // Both lists are filled from the same ReferenceNumbers. They are cleared first so that
         // each list holds only this type's entries.
         References.Clear();
-        References.AddRange(t.ReferenceNumbers);
+        foreach (var r in t.ReferenceNumbers) References.Add(r);
         ExternalIdentifiers.Clear();
         ExternalIdentifiers.AddRange(t.ReferenceNumbers);
 
