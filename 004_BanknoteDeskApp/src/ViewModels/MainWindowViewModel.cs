@@ -47,8 +47,9 @@ public partial class MainWindowViewModel : ViewModelBase
         navigation.Navigated += vm =>
         {
             CurrentPage = vm;
-            // A screen reached from another one lights its menu entry; a sub-page keeps the last one.
-            if (Menu.FirstOrDefault(m => m.ViewModelType == vm.GetType()) is { } entry) SelectedMenu = entry;
+            // A screen reached from another one lights its menu entry; a sub-page clears it, so every
+            // entry, the last one included, leads back.
+            SelectedMenu = Menu.FirstOrDefault(m => m.ViewModelType == vm.GetType());
         };
         notifications.Notified += message => Dispatcher.UIThread.Post(() =>
         {
