@@ -52,7 +52,7 @@ public class DialogService
     }
 
     /// <summary>The local path chosen to save to, or null when cancelled.</summary>
-    public async Task<string?> SaveFileAsync(string suggestedName, string extension, string fileTypeLabel)
+    public virtual async Task<string?> SaveFileAsync(string suggestedName, string extension, string fileTypeLabel)
     {
         if (Owner is not { } owner) return null;
         var file = await owner.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
@@ -61,5 +61,17 @@ public class DialogService
             FileTypeChoices = new[] { new FilePickerFileType(fileTypeLabel) { Patterns = new[] { "*." + extension } } },
         });
         return file?.TryGetLocalPath();
+    }
+
+    /// <summary>The local path of the picked file with that extension, or null when cancelled.</summary>
+    public virtual async Task<string?> PickFileAsync(string title, string extension)
+    {
+        if (Owner is not { } owner) return null;
+        var files = await owner.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+        {
+            Title = title, AllowMultiple = false,
+            FileTypeFilter = new[] { new FilePickerFileType(extension.ToUpperInvariant()) { Patterns = new[] { "*." + extension } } },
+        });
+        return files.Count > 0 ? files[0].TryGetLocalPath() : null;
     }
 }
