@@ -93,13 +93,14 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         // "Harbour" give "Harbour", not "Harbour / Harbour".
         Subtitle = string.Join(" / ", new[] { t?.SeriesLocalized, t?.PrimarySubject }.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct());
         Inventory = Dash(coin.SerialNumber);
-        Authority = Dash(t?.IssuerLocalized);
+        // The note's own free-text identification wins over its catalogue type, as in the editor and the PDF.
+        Authority = Dash(coin.Authority ?? t?.IssuerLocalized);
         // Unlike the other fields this does not go through Dash, so an empty or whitespace nominal
         // value shows as blank rather than "—".
-        Denomination = t?.DenominationLocalized ?? "—";
+        Denomination = coin.Denomination ?? t?.DenominationLocalized ?? "—";
         Mint = Dash(t?.CountryLocalized);
         Date = Dash(!string.IsNullOrWhiteSpace(coin.PrintedDate) ? coin.PrintedDate : CoinFormat.DateRange(t?.IssueStartDate, t?.IssueEndDate));
-        Material = Dash(t?.MaterialLocalized);
+        Material = Dash(CatalogTerms.Material(coin.Material) ?? t?.MaterialLocalized);
         Weight = Dash(t?.WidthMm is { } w && t.HeightMm is { } h ? $"{w} × {h} mm" : null);
         Axis = Dash(t?.WatermarkDescription);
         Grade = Dash(CatalogTerms.Grade(coin.GradeCode));

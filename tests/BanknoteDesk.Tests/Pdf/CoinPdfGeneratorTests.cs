@@ -15,7 +15,12 @@ public class CoinPdfGeneratorTests : IDisposable
     private readonly string _dir = Directory.CreateTempSubdirectory("bd-pdf").FullName;
     private readonly CoinPdfGenerator _pdf = new();
 
-    public CoinPdfGeneratorTests() => CoinPdfGenerator.ImagesRoot = _dir; // as the app sets it
+    public CoinPdfGeneratorTests()
+    {
+        CoinPdfGenerator.ImagesRoot = _dir; // as the app sets it
+        // No string table: the texts read back are the keys, whatever another test loaded.
+        DeskSuite.Localization.Localizer.Current.Load(System.Globalization.CultureInfo.GetCultureInfo("fr-FR"), new Dictionary<string, string>());
+    }
 
     public void Dispose() => Directory.Delete(_dir, true);
 

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace BanknoteDesk.App.Views;
+
+public partial class ExchangesView : UserControl
+{
+    public ExchangesView() => InitializeComponent();
+}
