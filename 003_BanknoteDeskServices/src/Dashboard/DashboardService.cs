@@ -114,7 +114,7 @@ public class DashboardService : IDashboardService
                     c.Id,
                     c.CatalogType?.IssuerLocalized,
                     c.CatalogType?.DenominationLocalized,
-                    c.CatalogType?.PrimarySubject,
+                    c.CatalogType?.CountryLocalized,
                     YearOf(c.CatalogType),
                     null,
                     c.CreatedAt,
@@ -224,7 +224,7 @@ public class DashboardService : IDashboardService
             string.Join(" — ", new[] { t.DenominationLocalized, t.IssuerLocalized, dates }
                 .Where(s => !string.IsNullOrWhiteSpace(s))),
             t.IssuerLocalized,
-            t.PrimarySubject,
+            t.CountryLocalized,
             dates,
             t.MaterialLocalized,
             t.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber,

@@ -44,12 +44,12 @@ public sealed class DashboardServiceTests : IDisposable
         // Newest first; own photo, else the catalogue front, else nothing.
         Assert.Equal(new[] { (free, (string?)null), (ch10, "own.jpg"), (f100, "f100-front.jpg") },
             s.RecentAcquisitions.Select(r => (r.CollectionCoinId, r.ThumbnailPath)));
-        Assert.Equal(1959, s.RecentAcquisitions[2].DateFrom);
+        Assert.Equal((1959, "France"), (s.RecentAcquisitions[2].DateFrom, s.RecentAcquisitions[2].Mint));
 
         var f = s.Featured!;
         Assert.Equal((F100, "f100-front.jpg", "f100-back.jpg", "1959 – 1964", "172 × 92 mm"),
             (f.Id, f.ObverseImagePath, f.ReverseImagePath, f.DateText, f.WeightText));
-        Assert.Equal("100 francs — Banque de France — 1959 – 1964", f.Subtitle);
+        Assert.Equal(("100 francs — Banque de France — 1959 – 1964", "France"), (f.Subtitle, f.Mint));
     }
 
     [Fact]
