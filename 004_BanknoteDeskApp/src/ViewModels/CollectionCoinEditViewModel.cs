@@ -256,7 +256,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         Notes = coin.PersonalNotes ?? "";
 
         IsFavorite = coin.IsFavorite;
-        // InValidation counts as owned here but is written back as InCollection.
+        // Duplicate counts as owned here but is written back as Collection.
         IsOwned = coin.Status is CollectionStatus.Collection or CollectionStatus.Duplicate;
         IsForSale = coin.Status == CollectionStatus.ForSale;
 
