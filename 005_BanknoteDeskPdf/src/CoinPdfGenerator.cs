@@ -479,6 +479,6 @@ public class CoinPdfGenerator : ICoinPdfGenerator
         if (string.IsNullOrWhiteSpace(from) && string.IsNullOrWhiteSpace(to)) return "";
         if (!string.IsNullOrWhiteSpace(from) && !string.IsNullOrWhiteSpace(to))
             return from == to ? from! : $"{from} – {to}";
-        return (from ?? to)!;
+        return (string.IsNullOrWhiteSpace(from) ? to : from)!;
     }
 }

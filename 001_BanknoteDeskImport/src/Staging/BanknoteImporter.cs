@@ -70,7 +70,7 @@ public class BanknoteImporter
             {
                 Id = StableGuid("type:" + typeCode),
                 CatalogCode = typeCode,
-                Title = row.Title?.Trim() ?? typeCode,
+                Title = string.IsNullOrWhiteSpace(row.Title) ? typeCode : row.Title.Trim(),
                 TypeName = row.TypeName,
                 SeriesName = row.SeriesName,
                 DenominationValue = ParseDecimal(row.DenominationValue),
@@ -276,7 +276,7 @@ public class BanknoteImporter
             }
             var variant = new BanknoteVariant
             {
-                Id = StableGuid("variant:" + code + ":" + (row.VariantCode ?? row.VariantName ?? row.PrintedYear ?? "?")),
+                Id = StableGuid("variant:" + code + ":" + (row.VariantCode ?? row.VariantName ?? row.PrintedYear ?? "?" + bt.Variants.Count)),
                 BanknoteTypeId = bt.Id,
                 VariantCode = row.VariantCode,
                 VariantName = row.VariantName,

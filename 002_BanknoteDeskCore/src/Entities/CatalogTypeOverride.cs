@@ -23,6 +23,8 @@ public class CatalogTypeOverride
     public string? FrontDescription { get; set; }
     public string? BackDescription { get; set; }
     public string? CollectorNotes { get; set; }
+    /// <summary>Replaces the first reference number of the type.</summary>
+    public string? ReferenceNumber { get; set; }
     public string? ObverseImagePath { get; set; }
     public string? ReverseImagePath { get; set; }
     /// <summary>

@@ -26,7 +26,7 @@ namespace BanknoteDesk.Services.Catalogue
                                     CancellationToken ct = default)
         {
             // Only the fields that differ from the attested definition are stored (null = inherit).
-            var orig = await _catalog.BanknoteTypes.AsNoTracking().FirstOrDefaultAsync(x => x.Id == edited.Id, ct);
+            var orig = await _catalog.BanknoteTypes.AsNoTracking().Include(x => x.ReferenceNumbers).FirstOrDefaultAsync(x => x.Id == edited.Id, ct);
 
             // At most one override row per catalogue type is assumed; it is looked up tracked so
             // edits below are saved.
@@ -54,6 +54,8 @@ namespace BanknoteDesk.Services.Catalogue
             ov.FrontDescription = Diff(edited.FrontDescription, orig?.FrontDescription);
             ov.BackDescription = Diff(edited.BackDescription, orig?.BackDescription);
             ov.CollectorNotes = Diff(edited.CollectorNotes, orig?.CollectorNotes);
+            ov.ReferenceNumber = edited.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber is { } reference
+                ? Diff(reference, orig?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber) : null;
 
             // A new image path wins over a clear request, and setting either side resets the other
             // flag so the two states never coexist.
@@ -137,6 +139,11 @@ namespace BanknoteDesk.Services.Catalogue
             if (o.FrontDescription is not null) t.FrontDescription = o.FrontDescription;
             if (o.BackDescription is not null) t.BackDescription = o.BackDescription;
             if (o.CollectorNotes is not null) t.CollectorNotes = o.CollectorNotes;
+            if (o.ReferenceNumber is not null)
+            {
+                if (t.ReferenceNumbers.FirstOrDefault() is { } first) first.ReferenceNumber = o.ReferenceNumber;
+                else t.ReferenceNumbers.Add(new BanknoteReferenceNumber { BanknoteTypeId = t.Id, ReferenceNumber = o.ReferenceNumber });
+            }
 
             // A dedicated uploaded image replaces the obverse/reverse media views for this type.
             if (o.ObverseImageCleared) t.Media.RemoveAll(m => m.Side == BanknoteSide.Front);
@@ -174,7 +181,7 @@ namespace BanknoteDesk.Services.Catalogue
             && o.SeriesName is null && o.TypeName is null && o.PrimarySubject is null
             && o.WidthMm is null && o.HeightMm is null && o.WatermarkDescription is null
             && o.IssueStartDate is null && o.IssueEndDate is null && o.CatalogSummary is null
-            && o.FrontDescription is null && o.BackDescription is null && o.CollectorNotes is null
+            && o.FrontDescription is null && o.BackDescription is null && o.CollectorNotes is null && o.ReferenceNumber is null
             && string.IsNullOrWhiteSpace(o.ObverseImagePath) && string.IsNullOrWhiteSpace(o.ReverseImagePath)
             && !o.ObverseImageCleared && !o.ReverseImageCleared;
     }

@@ -108,10 +108,9 @@ public class CollectionService : ICollectionService
         var exists = await _db.CollectionItems.AnyAsync(c => c.Id == itemId, ct);
         if (!exists) return;
 
-        // The next sort order is the current image count for the item, so with 3 images the new
-        // one gets 2 being taken by the last existing image plus one, i.e. order 3; orders stay
-        // dense only while nothing is removed.
-        var nextOrder = await _db.UserMedia.Where(m => m.CollectionItemId == itemId).CountAsync(ct);
+        // The next sort order follows the highest one the item holds, so with orders 0 and 2 left
+        // after a removal the new image gets 3; the first image gets 0.
+        var nextOrder = (await _db.UserMedia.Where(m => m.CollectionItemId == itemId).MaxAsync(m => (int?)m.SortOrder, ct) ?? -1) + 1;
         _db.UserMedia.Add(new UserMedia
         {
             Id = Guid.NewGuid(),

@@ -52,12 +52,13 @@ public class DashboardService : IDashboardService
         // catalogue figures are still computed either way.
         var basedOnCatalogue = items.Count == 0;
 
-        // Issuer, Country and Media are loaded up front because the top issuers, the category
-        // breakdown and the featured note all read them from this list.
+        // Issuer, Country, ReferenceNumbers and Media are loaded up front because the top issuers,
+        // the category breakdown and the featured note all read them from this list.
         var catalogueTypes = await _catalog.BanknoteTypes
             .AsNoTracking()
             .Include(t => t.Issuer)
             .Include(t => t.Country)
+            .Include(t => t.ReferenceNumbers)
             .Include(t => t.Media)
             .ToListAsync(ct);
 
@@ -247,7 +248,7 @@ public class DashboardService : IDashboardService
         if (string.IsNullOrWhiteSpace(from) && string.IsNullOrWhiteSpace(to))
             return "";
         return string.IsNullOrWhiteSpace(from) || string.IsNullOrWhiteSpace(to)
-            ? (from ?? to)!
+            ? (string.IsNullOrWhiteSpace(from) ? to : from)!
             : from == to
                 ? from
                 : $"{from} – {to}";
@@ -256,8 +257,8 @@ public class DashboardService : IDashboardService
     /// <summary>Annee d'emission ; une entrée sans annee lisible est simplement hors champ.</summary>
     private static int? YearOf(BanknoteType? t)
     {
-        // Falls back to the end date when the start date is null.
-        var raw = t?.IssueStartDate ?? t?.IssueEndDate;
+        // Falls back to the end date when the start date is null or blank.
+        var raw = string.IsNullOrWhiteSpace(t?.IssueStartDate) ? t?.IssueEndDate : t.IssueStartDate;
         if (string.IsNullOrWhiteSpace(raw))
             return null;
         // Only the leading digits are read, so "1923-1925" gives 1923. A value that does not start

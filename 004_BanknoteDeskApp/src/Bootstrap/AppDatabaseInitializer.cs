@@ -76,6 +76,14 @@ public static class AppDatabaseInitializer
                 {
                     // Column already present on an up-to-date database — expected.
                 }
+            try
+            {
+                user.Database.ExecuteSqlRaw("ALTER TABLE \"CatalogTypeOverrides\" ADD COLUMN \"ReferenceNumber\" TEXT NULL;");
+            }
+            catch
+            {
+                // Column already present on an up-to-date database — expected.
+            }
 
             // Each column gets its own statement and catch, so one that already exists does not
             // stop the rest from being added.
@@ -137,8 +145,9 @@ public static class AppDatabaseInitializer
         if (reference is null) return;
 
         string hash;
-        // If the reference cannot be read, the existing catalogue is kept and no sync is tried.
-        try { hash = HashFile(reference); } catch { return; }
+        // If the reference cannot be read, the existing catalogue is kept and no sync is tried. Its
+        // -wal sidecar counts too, since seeded rows may be held there alone.
+        try { hash = HashFile(reference) + (File.Exists(reference + "-wal") ? HashFile(reference + "-wal") : ""); } catch { return; }
 
         var storedHash = File.Exists(paths.CatalogHashFile) ? SafeRead(paths.CatalogHashFile) : null;
         // A missing catalogue forces a copy even when the stored hash matches, for example after

@@ -172,9 +172,12 @@ public partial class CatalogueViewModel : ViewModelBase
         _optionsLoaded = true;
         ApplyPreset();
         // The attribute filters are built after the preset country is applied. Setting the country
-        // also starts its own rebuild through OnSelectedCountryOptionChanged.
-        await RebuildAttributeFiltersAsync();
-        await LoadCollectionOverlaysAsync();
+        // also starts its own rebuild through OnSelectedCountryOptionChanged; the gate runs the two
+        // one after the other.
+        await _dbGate.WaitAsync();
+        try { await RebuildAttributeFiltersAsync(); } finally { _dbGate.Release(); }
+        await _dbGate.WaitAsync();
+        try { await LoadCollectionOverlaysAsync(); } finally { _dbGate.Release(); }
         await ReloadAsync();
     }
 
@@ -247,7 +250,9 @@ public partial class CatalogueViewModel : ViewModelBase
     private async Task BuildAuthorityOptionsAsync()
     {
         var canonical = Array.Empty<string>();
-        var fromDb = await _catalogue.GetIssuersAsync();
+        IReadOnlyList<string> fromDb;
+        await _dbGate.WaitAsync();
+        try { fromDb = await _catalogue.GetIssuersAsync(); } finally { _dbGate.Release(); }
         var issuers = UnionOrdered(canonical, fromDb, sort: true);
 
         AuthorityOptions.Clear();
@@ -320,7 +325,8 @@ public partial class CatalogueViewModel : ViewModelBase
 
     private async Task OnCountryChangedAsync()
     {
-        await RebuildAttributeFiltersAsync();
+        await _dbGate.WaitAsync();
+        try { await RebuildAttributeFiltersAsync(); } finally { _dbGate.Release(); }
         await ReloadAsync();
     }
 
@@ -579,9 +585,10 @@ public partial class CatalogueViewModel : ViewModelBase
     {
         var wanted = !item.IsWanted;
         // The flag on the item is set only after the store succeeds. A failure leaves the
-        // displayed state unchanged.
+        // displayed state unchanged. The wanted set follows, so a reload shows the same state.
         await _wishlist.SetWantedAsync(item.Id, wanted);
         item.IsWanted = wanted;
+        if (wanted) _wantedIds.Add(item.Id); else _wantedIds.Remove(item.Id);
     }
 
     /// <summary>Supprime un type du catalogue, après confirmation.</summary>
@@ -592,7 +599,8 @@ public partial class CatalogueViewModel : ViewModelBase
             .Where(s => !string.IsNullOrWhiteSpace(s)));
         if (!await dialogs.ConfirmAsync(L.T("CatDeleteTitle"), L.F("CatDeleteConfirm", label))) return;
 
-        await _catalogue.DeleteTypeAsync(item.Id);
+        await _dbGate.WaitAsync();
+        try { await _catalogue.DeleteTypeAsync(item.Id); } finally { _dbGate.Release(); }
         // The list is updated locally without a reload. The total is kept at zero or above, but
         // ResultSummary and the paging labels are not refreshed here.
         Items.Remove(item);

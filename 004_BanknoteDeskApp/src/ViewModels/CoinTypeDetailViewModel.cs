@@ -110,7 +110,12 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     {
         _id = id; _catalogue = catalogue; _wishlist = wishlist; _collection = collection;
         _pdf = pdf; _dialog = dialog; _sp = sp; _navigation = navigation; _notifications = notifications;
-        _ = LoadAsync();
+        // A failed lookup ends the loading as a missing type does (or keeps what was shown) and says why.
+        _ = LoadAsync().ContinueWith(load =>
+        {
+            NotFound = _type is null; IsLoading = false;
+            _notifications.Notify(L.T("CrashAvoided") + " " + load.Exception!.GetBaseException().Message);
+        }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
     }
 
     private async Task LoadAsync()

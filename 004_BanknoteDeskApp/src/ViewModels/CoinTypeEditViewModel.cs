@@ -125,8 +125,7 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         Description = type.CatalogSummary ?? "";
         ObverseDescription = type.FrontDescription ?? "";
         ReverseDescription = type.BackDescription ?? "";
-        // Only the first reference number is editable, and Save does not put it on the
-        // BanknoteType it builds.
+        // Only the first reference number is editable; Save puts it back as the type's first.
         ReferencePrimary = type.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber ?? "";
         Notes = type.CollectorNotes ?? "";
     }
@@ -154,7 +153,8 @@ public partial class CoinTypeEditViewModel : ViewModelBase
             CatalogSummary = NullIfEmpty(Description),
             FrontDescription = NullIfEmpty(ObverseDescription),
             BackDescription = NullIfEmpty(ReverseDescription),
-            CollectorNotes = NullIfEmpty(Notes)
+            CollectorNotes = NullIfEmpty(Notes),
+            ReferenceNumbers = NullIfEmpty(ReferencePrimary) is { } reference ? [new() { ReferenceNumber = reference }] : []
         };
 
         try

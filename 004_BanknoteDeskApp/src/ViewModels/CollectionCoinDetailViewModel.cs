@@ -58,15 +58,16 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         _navigation = navigation;
         _notifications = notifications;
         _sp = sp;
-        // Loading is fire-and-forget: the constructor returns with the "—" defaults shown, and an
-        // exception in LoadAsync is not observed here. If the coin no longer exists, the defaults
-        // simply stay.
+        // Loading is fire-and-forget: the constructor returns with the "—" defaults shown. If the
+        // coin no longer exists, the defaults simply stay; a failed read is told by a notification.
         _ = LoadAsync();
     }
 
     private async Task LoadAsync()
     {
-        var coin = await _collection.GetByIdAsync(_coinId);
+        CollectionItem? coin;
+        try { coin = await _collection.GetByIdAsync(_coinId); }
+        catch (Exception ex) { _notifications.Notify(L.T("CrashAvoided") + " " + ex.Message); return; }
         if (coin is null) return;
 
         _coinTypeId = coin.CatalogItemId;

@@ -92,6 +92,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     private string? _obverseRefPath;
     private string? _reverseRefPath;
     private readonly string? _initialObversePhotoPath;
+    private readonly Task _loading;
 
     private int _cropTarget;
     [ObservableProperty] private bool _cropVisible;
@@ -115,9 +116,9 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         _notifications = notifications;
         _sp = sp;
 
-        // Not awaited, so the constructor returns before fields are filled. An exception thrown
-        // here is not seen by the caller, and commands can run before loading ends.
-        LoadAsync();
+        // Not awaited, so the constructor returns before fields are filled. Save awaits it first,
+        // so it never writes a form that is not loaded, and a load failure comes out there.
+        _loading = LoadAsync();
     }
 
     public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId = null, Guid? fromCoinTypeId = null, string? initialObversePhotoPath = null) =>
@@ -404,6 +405,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     [RelayCommand]
     private async Task Save()
     {
+        await _loading;
         // ForSale wins over IsOwned. An owned item saves as InCollection, so a loaded InValidation
         // status is not kept through save.
         var status = IsForSale

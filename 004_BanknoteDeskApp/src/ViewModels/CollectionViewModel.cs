@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using BanknoteDesk.App.Services;
 using BanknoteDesk.Core;
 using BanknoteDesk.Core.Collection;
+using BanknoteDesk.Core.Entities;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
@@ -25,14 +26,16 @@ public partial class CollectionViewModel : ViewModelBase
         _collection = collection;
         _sp = sp;
         _navigation = navigation;
-        // Fire-and-forget load from the constructor: items appear later, and an exception thrown
-        // here is not observed.
+        // Fire-and-forget load from the constructor: items appear later; a failed read is told by a
+        // notification and leaves an empty list.
         _ = LoadAsync();
     }
 
     private async Task LoadAsync()
     {
-        var all = await _collection.GetAllAsync();
+        IReadOnlyList<CollectionItem> all;
+        try { all = await _collection.GetAllAsync(); }
+        catch (Exception ex) { all = []; _sp.GetRequiredService<NotificationService>().Notify(L.T("CrashAvoided") + " " + ex.Message); }
 
         // Clearing first means a reload replaces the list rather than appending duplicates.
         Items.Clear();

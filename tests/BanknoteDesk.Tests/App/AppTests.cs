@@ -72,6 +72,25 @@ public sealed class AppTests : IDisposable
         Assert.Equal(new TopAuthorityItem("Banque de France", 2, 100), Assert.Single(vm.TopAuthorities));
     }
 
+    [Fact]
+    public void Reference_catalogue_is_copied_again_when_only_its_wal_changed()
+    {
+        // An installed reference beside the program, its new rows held in the -wal sidecar alone.
+        var dir = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "catalog")).FullName;
+        var reference = Path.Combine(dir, "banknotedesk-reference.db");
+        try
+        {
+            File.WriteAllText(reference, "main");
+            File.WriteAllText(reference + "-wal", "seed 1");
+            var paths = new AppPaths();
+            AppDatabaseInitializer.Initialize(paths);
+            File.WriteAllText(reference + "-wal", "seed 2");
+            AppDatabaseInitializer.Initialize(paths);
+            Assert.Equal("seed 2", File.ReadAllText(paths.CatalogDatabase + "-wal"));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
     private sealed class Answer(bool yes) : DialogService
     {
         public List<string> Asked { get; } = new();

@@ -17,7 +17,9 @@ public class BanknoteImporterTests
             new BanknoteTypeRow { CatalogCode = "ESS", Country = "Suisse", BanknoteCategory = "EssaySpecimen" },
             new BanknoteTypeRow { CatalogCode = "T-5", Country = "france", Issuer = "Trésor public" },
         },
-        new[] { new BanknoteVariantRow { CatalogCode = "F-100", VariantCode = "A" }, new BanknoteVariantRow { CatalogCode = "ESS", VariantCode = "A" } },
+        // The last two variants have no code, name nor year: each still gets its own id.
+        new[] { new BanknoteVariantRow { CatalogCode = "F-100", VariantCode = "A" }, new BanknoteVariantRow { CatalogCode = "ESS", VariantCode = "A" },
+            new BanknoteVariantRow { CatalogCode = "F-100" }, new BanknoteVariantRow { CatalogCode = "F-100" } },
         new[]
         {
             new BanknoteMediaRow { CatalogCode = "F-100", File = "dir/f100.jpg", PublicationAllowed = "TRUE" },

@@ -53,12 +53,15 @@ public class CoinPdfGeneratorTests : IDisposable
     {
         var path = Path.Combine(_dir, "type.pdf");
 
-        await _pdf.GenerateBanknoteTypeAsync(Type(pictures), path);
+        var type = Type(pictures);
+        type.IssueStartDate = ""; // a blank start: the end date stands for the issue
+        await _pdf.GenerateBanknoteTypeAsync(type, path);
 
         using var doc = PdfDocument.Open(path);
         var text = Flat(doc.GetPage(1).Text);
         Assert.Contains(Flat("Cinquante francs Le Verrier"), text);
         Assert.Contains(Flat("Tête de Cérès"), text);
+        Assert.Contains("PdfIssue1951", text);
         Assert.Contains("F.17", text);
         Assert.Equal(pictures, text.Contains("PdfImages")); // the attribution line
         Assert.Equal(pictures ? 2 : 0, doc.GetPage(1).GetImages().Count());

@@ -78,7 +78,12 @@ public sealed class CatalogueScreensTests : IDisposable
 
         vm.Query = "curie";
         await Until(() => vm.Items.Count == 1 && vm.Items[0].DisplayTitle == "500 francs Pierre et Marie Curie");
-        await vm.ToggleWishlistAsync(vm.Items[0]);
+        var wished = vm.Items[0];
+        await vm.ToggleWishlistAsync(wished);
+        Assert.True(wished.IsWanted);
+        // The reloaded list shows the wish too.
+        vm.Query = "marie curie";
+        await Until(() => vm.Items.Count == 1 && !ReferenceEquals(vm.Items[0], wished));
         Assert.True(vm.Items[0].IsWanted);
 
         // A word that matches nothing leaves an empty page, without paging.
@@ -94,6 +99,8 @@ public sealed class CatalogueScreensTests : IDisposable
         var edit = CoinTypeEditViewModel.Create(_sp, id);
         await Until(() => edit.HasReverseImage);
         edit.Authority = "5 NF Victor Hugo";
+        Assert.Equal("141", edit.ReferencePrimary);
+        edit.ReferencePrimary = "141 bis";
         edit.RemoveReverseCommand.Execute(null);
         await edit.SaveCommand.ExecuteAsync(null);
 
@@ -101,7 +108,7 @@ public sealed class CatalogueScreensTests : IDisposable
         var sheet = Assert.IsType<CoinTypeDetailViewModel>(navigation.Current);
         await Until(() => !sheet.IsLoading);
         Assert.Equal("5 NF Victor Hugo — 5 nouveaux francs, France", sheet.Title);
-        Assert.Equal((true, false, "141"), (sheet.HasImage, sheet.HasReverse, Assert.Single(sheet.References).ReferenceNumber));
+        Assert.Equal((true, false, "141 bis"), (sheet.HasImage, sheet.HasReverse, Assert.Single(sheet.References).ReferenceNumber));
 
         await sheet.AddToFavoritesCommand.ExecuteAsync(null);
         var wishlist = _sp.GetRequiredService<WishlistViewModel>();

@@ -122,6 +122,20 @@ public sealed class CollectionScreensTests : IDisposable
     }
 
     /// <summary>The frame dragged over the shown picture is applied as parts of the picture.</summary>
+    [Fact]
+    public async Task Editor_whose_note_failed_to_load_does_not_save_over_it()
+    {
+        var id = await _sp.GetRequiredService<ICollectionService>().AddAsync(new CollectionItem { CatalogItemId = Guid.NewGuid(), SerialNumber = "A.1" });
+        // A broken catalogue file: the note cannot be read with its type.
+        SqliteConnection.ClearAllPools();
+        File.WriteAllText(_sp.GetRequiredService<AppPaths>().CatalogDatabase, "not a database");
+        var edit = CollectionCoinEditViewModel.Create(_sp, id);
+
+        await Assert.ThrowsAnyAsync<SqliteException>(() => edit.SaveCommand.ExecuteAsync(null));
+        using var user = _sp.GetRequiredService<UserDbContext>();
+        Assert.Equal("A.1", user.CollectionItems.Single(c => c.Id == id).SerialNumber);
+    }
+
     [AvaloniaFact]
     public async Task Crop_frame_dragged_over_the_picture_crops_that_part()
     {

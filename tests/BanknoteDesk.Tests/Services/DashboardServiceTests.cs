@@ -2,6 +2,7 @@ using BanknoteDesk.Core;
 using BanknoteDesk.Core.Collection;
 using BanknoteDesk.Core.Dashboard;
 using BanknoteDesk.Core.Images;
+using BanknoteDesk.Data;
 using BanknoteDesk.Tests.TestSupport;
 using Xunit;
 using static BanknoteDesk.Tests.TestSupport.TestDesk;
@@ -49,7 +50,7 @@ public sealed class DashboardServiceTests : IDisposable
         var f = s.Featured!;
         Assert.Equal((F100, "f100-front.jpg", "f100-back.jpg", "1959 – 1964", "172 × 92 mm"),
             (f.Id, f.ObverseImagePath, f.ReverseImagePath, f.DateText, f.WeightText));
-        Assert.Equal(("100 francs — Banque de France — 1959 – 1964", "France"), (f.Subtitle, f.Mint));
+        Assert.Equal(("100 francs — Banque de France — 1959 – 1964", "France", "F.37"), (f.Subtitle, f.Mint, f.Reference));
     }
 
     [Fact]
@@ -64,6 +65,14 @@ public sealed class DashboardServiceTests : IDisposable
         // A note without pictures: no images, date from its start alone.
         var t = (await _d.Get<IDashboardService>().GetFeaturedAsync(T100))!;
         Assert.Equal(((string?)null, "1871", (string?)null), (t.ObverseImagePath, t.DateText, t.WeightText));
+        // A blank start: the end date stands alone.
+        using (var db = _d.Get<CatalogDbContext>())
+        {
+            var t100 = db.BanknoteTypes.Find(T100)!;
+            (t100.IssueStartDate, t100.IssueEndDate) = ("", "1875");
+            db.SaveChanges();
+        }
+        Assert.Equal("1875", (await _d.Get<IDashboardService>().GetFeaturedAsync(T100))!.DateText);
     }
 
     [Fact]

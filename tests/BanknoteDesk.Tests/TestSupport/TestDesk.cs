@@ -101,6 +101,7 @@ public sealed class TestDesk : IDisposable
                 SeriesName = "Bonaparte", PrimarySubject = "Bonaparte", WidthMm = 172, HeightMm = 92, Material = "Papier",
                 Attributes = [A("signature", "Gargam"), A("couleur", "bleu")],
                 Variants = [new() { VariantCode = "A" }, new() { VariantCode = "B" }],
+                ReferenceNumbers = [new() { ReferenceNumber = "F.37", CatalogReference = new() { Name = "Fayette" } }],
                 Media = [new() { Side = BanknoteSide.Front, FilePath = "f100-front.jpg" }, new() { Side = BanknoteSide.Back, FilePath = "f100-back.jpg" }] },
             new BanknoteType { Id = CH10, Title = "10 francs Le Corbusier", Country = ch, Issuer = bns, BanknoteCategory = BanknoteCategory.NationalIssue,
                 DenominationValue = 10, DenominationDisplay = "10 francs", IssueStartDate = "1997-2016", WidthMm = 126, HeightMm = 74,
