@@ -76,6 +76,8 @@ public static class AppDatabaseInitializer
                 {
                     // Column already present on an up-to-date database — expected.
                 }
+
+            // The reference number is a text column, added the same way.
             try
             {
                 user.Database.ExecuteSqlRaw("ALTER TABLE \"CatalogTypeOverrides\" ADD COLUMN \"ReferenceNumber\" TEXT NULL;");
