@@ -140,8 +140,8 @@ public sealed class AppTests : IDisposable
     public void Every_string_key_the_code_uses_is_in_both_tables()
     {
         var root = Root();
-        var keys = new[] { "003_BanknoteDeskServices", "004_BanknoteDeskApp", "005_BanknoteDeskPdf" }
-            .SelectMany(p => Directory.EnumerateFiles(Path.Combine(root, p, "src"), "*", SearchOption.AllDirectories))
+        var keys = new[] { "BanknoteDesk.Services", "BanknoteDesk.App", "BanknoteDesk.Pdf" }
+            .SelectMany(p => Directory.EnumerateFiles(Path.Combine(root, "src", p), "*", SearchOption.AllDirectories))
             .Where(f => f.EndsWith(".cs") || f.EndsWith(".axaml"))
             .SelectMany(f => Regex.Matches(File.ReadAllText(f),
                 @"(?:\bL\.|(?<![\w.]))[TF]\(\s*""(\w+)""|\{l:T (\w+)\}|Localizer\.Current(?:\[|\.Format\()\s*""(\w+)""").Select(m => m.Groups.Values.Skip(1).First(g => g.Success).Value))
@@ -150,7 +150,7 @@ public sealed class AppTests : IDisposable
         foreach (var language in LanguageService.Languages)
         {
             var table = JsonSerializer.Deserialize<Dictionary<string, string>>(
-                File.ReadAllText(Path.Combine(root, "004_BanknoteDeskApp", "src", "Assets", $"Strings.{language}.json")))!;
+                File.ReadAllText(Path.Combine(root, "src", "BanknoteDesk.App", "Assets", $"Strings.{language}.json")))!;
             Assert.Equal(table.Keys.Order(), LanguageService.ReadTable(language).Keys.Order());
             Assert.Empty(keys.Where(k => !table.ContainsKey(k)).Select(k => $"{language}: {k}"));
         }
