@@ -34,14 +34,13 @@ public class BanknoteImporter
         foreach (var row in typeRows)
         {
             result.Report.RecordsRead++;
-            string? rawCode = row.CatalogCode?.Trim();
-            if (string.IsNullOrWhiteSpace(rawCode))
+            string? typeCode = row.CatalogCode?.Trim();
+            if (string.IsNullOrWhiteSpace(typeCode))
             {
                 result.Report.RecordsRejected++;
                 result.Report.AddAnomaly(row.Title ?? "(sans titre)", "catalog_code manquant");
                 continue;
             }
-            string typeCode = rawCode;
 
             // A repeated code keeps the first row; later rows are counted as duplicates, not as
             // rejected or imported.
@@ -57,7 +56,7 @@ public class BanknoteImporter
             }
 
             var category = ParseCategory(row.BanknoteCategory, row.Issuer);
-            // NeverIssued can only come from an explicit category value, since inference never
+            // EssaySpecimen can only come from an explicit category value, since inference never
             // returns it; such rows are neither imported nor stored for later attachment.
             if (category == BanknoteCategory.EssaySpecimen)
             {
