@@ -16,10 +16,9 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     private const string Muted = "#6B7688";
 
     /// <summary>
-    /// All number formatting and the issuer sort follow the localizer's current culture, whatever
-    /// the member name suggests.
+    /// All number formatting and the issuer sort follow the localizer's current culture.
     /// </summary>
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
     private static string T(string key) => Localizer.Current[key];
 
     static CoinPdfGenerator()
@@ -133,10 +132,10 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                         // The purchase price uses the note's own currency code. The estimate on
                         // the next line is always labelled in euros.
                         Info(c, T("PdfPricePaid"), item.PurchasePrice is { } p
-                            ? $"{p.ToString(Fr)} {item.PurchaseCurrency}"
+                            ? $"{p.ToString(Culture)} {item.PurchaseCurrency}"
                             : null);
                         Info(c, T("PdfEstimatedValueIndicative"), item.EstimatedValue is { } ev
-                            ? $"{ev.ToString(Fr)} €" : null);
+                            ? $"{ev.ToString(Culture)} €" : null);
                         Info(c, T("PdfReference"), t?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);
                     });
 
@@ -268,7 +267,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
         // Grouped by issuer then denomination — a list ordered by acquisition
         // date means nothing to someone reading their own catalogue.
         var ordered = items
-            .OrderBy(c => c.CatalogType?.IssuerLocalized ?? "~", StringComparer.Create(Fr, true))
+            .OrderBy(c => c.CatalogType?.IssuerLocalized ?? "~", StringComparer.Create(Culture, true))
             .ThenBy(c => c.CatalogType?.DenominationValue ?? 0)
             .ToList();
 
@@ -302,7 +301,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                     // Summary figures
                     col.Item().Row(row =>
                     {
-                        Metric(row, T("PdfBanknotesInCollection"), items.Count.ToString("N0", Fr));
+                        Metric(row, T("PdfBanknotesInCollection"), items.Count.ToString("N0", Culture));
                         Metric(row, T("PdfAcquisitionCost"), Money(totalPurchase));
                         Metric(row, T("PdfEstimatedValue"), Money(totalEstimated));
                         // A negative gap already carries its own minus sign from formatting, so a
@@ -385,7 +384,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     /// "N0" rounds to whole units and adds the current culture's group separators, so 1234.6 prints
     /// as "1,235 €" or "1 235 €". Totals and cells therefore never show cents.
     /// </summary>
-    private static string Money(decimal v) => v.ToString("N0", Fr) + " €";
+    private static string Money(decimal v) => v.ToString("N0", Culture) + " €";
 
     private static void Metric(RowDescriptor row, string label, string value)
     {
