@@ -10,7 +10,7 @@ public interface IImageStorage
     /// <summary>
     /// Copies the file at <paramref name="sourcePath"/> into a dated subfolder
     /// of the collection images directory. Returns the stored image metadata
-    /// including a path relative to the app data root.
+    /// including a path relative to the images folder.
     /// </summary>
     Task<StoredImage> SaveCollectionImageAsync(string sourcePath, CancellationToken ct = default);
 
