@@ -6,7 +6,7 @@ namespace BanknoteDesk.Core.Recognition;
 public record CoinMatch(Guid CoinTypeId, double Similarity);
 
 // A coin type with the image paths of its two sides
-// (obverse = head/arms, reverse = value/date).
+// (obverse = front, reverse = back).
 public record CoinSidedEntry(Guid CoinTypeId,
     IReadOnlyList<string> ObversePaths, IReadOnlyList<string> ReversePaths);
 
