@@ -34,7 +34,7 @@ public class DashboardService : IDashboardService
 
     public async Task<DashboardStats> GetStatsAsync(CancellationToken ct = default)
     {
-        // Only Owned and Sold entries count toward every collection figure. Media is loaded so a
+        // Only Collection and Sold entries count toward every collection figure. Media is loaded so a
         // recent acquisition can show its own photo first.
         var items = await _user.CollectionItems
             .AsNoTracking()

@@ -25,7 +25,7 @@ public class TickerInsightsService : ITickerInsightsService
             .Include(t => t.Country).Include(t => t.Issuer).Include(t => t.Media)
             .ToListAsync(ct);
 
-        // Only Owned and Completed items count, and items without a catalogue id are skipped;
+        // Only Collection and Duplicate items count, and items without a catalogue id are skipped;
         // Distinct keeps one id per type however many copies are held.
         var ownedIds = (await _user.CollectionItems.AsNoTracking()
                 .Where(c => c.CatalogItemId != null &&
