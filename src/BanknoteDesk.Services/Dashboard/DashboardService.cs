@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using BanknoteDesk.Data;
 
 using BanknoteDesk.Services.Catalogue;
-using BanknoteDesk.Core.Entities;
 
 namespace BanknoteDesk.Services.Dashboard;
 
