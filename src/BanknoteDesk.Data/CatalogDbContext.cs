@@ -14,7 +14,7 @@ public class CatalogDbContext : DbContext
 {
     /// <summary>
     /// Holds only the catalogue sets; user-domain entities are not mapped here, so queries for
-    /// holdings or wishlist must go through the combined context.
+    /// holdings or wishlist go through UserDbContext.
     /// </summary>
     public CatalogDbContext(DbContextOptions<CatalogDbContext> options)
         : base(options) { }
