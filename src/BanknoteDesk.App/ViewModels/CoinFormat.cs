@@ -7,15 +7,15 @@ namespace BanknoteDesk.App.ViewModels;
 /// <summary>Formatage des dates, émetteurs et titres numismatiques.</summary>
 public static class CoinFormat
 {
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     /// <summary>
     /// Negative years are BC: -44 is shown as year 44 through the "YearBc" pattern; zero counts as
     /// an ordinary year.
     /// </summary>
     public static string Year(int year) => year >= 0
-        ? year.ToString(Fr)
-        : L.F("YearBc", (-year).ToString(Fr)); // avant notre ère
+        ? year.ToString(Culture)
+        : L.F("YearBc", (-year).ToString(Culture)); // avant notre ère
 
     public static string DateRange(int? from, int? to)
     {

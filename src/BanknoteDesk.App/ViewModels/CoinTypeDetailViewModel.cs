@@ -30,7 +30,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     // Type courant : gardé pour l'export PDF et l'impression.
     private BanknoteType? _type;
 
-    private static System.Globalization.CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static System.Globalization.CultureInfo Culture => DeskSuite.Localization.Localizer.Current.Culture;
 
     [ObservableProperty] private bool _isLoading = true;
     [ObservableProperty] private bool _notFound;
@@ -297,11 +297,11 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         HasNotes = !string.IsNullOrWhiteSpace(first.PersonalNotes);
         // The amount is rounded to whole units with "N0" in the current UI culture. For example,
         // 1234.5 is shown as "1 235" followed by the stored currency code in the French culture.
-        PurchasePriceText = first.PurchasePrice.HasValue ? first.PurchasePrice.Value.ToString("N0", Fr) + " " + first.PurchaseCurrency : "—";
-        PurchaseDateText = first.PurchaseDate.HasValue ? first.PurchaseDate.Value.ToString("d", Fr) : "—";
+        PurchasePriceText = first.PurchasePrice.HasValue ? first.PurchasePrice.Value.ToString("N0", Culture) + " " + first.PurchaseCurrency : "—";
+        PurchaseDateText = first.PurchaseDate.HasValue ? first.PurchaseDate.Value.ToString("d", Culture) : "—";
         SellerText = Dash(first.Seller);
         // The estimated value is always labelled EUR, whatever the purchase currency is.
-        EstimatedValueText = first.EstimatedValue.HasValue ? first.EstimatedValue.Value.ToString("N0", Fr) + " EUR" : "—";
+        EstimatedValueText = first.EstimatedValue.HasValue ? first.EstimatedValue.Value.ToString("N0", Culture) + " EUR" : "—";
 
         var personalImg = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? first.Media.FirstOrDefault();
         var personalRev = first.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);

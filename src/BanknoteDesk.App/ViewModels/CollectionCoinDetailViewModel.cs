@@ -19,7 +19,7 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
     private readonly NavigationService _navigation;
     private readonly NotificationService _notifications;
     private readonly IServiceProvider _sp;
-    private static System.Globalization.CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static System.Globalization.CultureInfo Culture => DeskSuite.Localization.Localizer.Current.Culture;
     [ObservableProperty] private string _title = L.T("CcdMyBanknote");
     [ObservableProperty] private string _subtitle = "";
     [ObservableProperty] private string _inventory = "—";
@@ -108,10 +108,10 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         Reference = Dash(t?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);
         // Amounts use two decimals in the current UI culture, e.g. 7.5 shows as "7,50" under a
         // French culture.
-        PurchaseText = Dash(coin.PurchasePrice?.ToString("0.00", Fr));
-        PurchaseDateText = Dash(coin.PurchaseDate?.ToString("d", Fr));
+        PurchaseText = Dash(coin.PurchasePrice?.ToString("0.00", Culture));
+        PurchaseDateText = Dash(coin.PurchaseDate?.ToString("d", Culture));
         SellerText = Dash(coin.Seller);
-        EstimatedValueText = Dash(coin.EstimatedValue?.ToString("0.00", Fr));
+        EstimatedValueText = Dash(coin.EstimatedValue?.ToString("0.00", Culture));
         Description = coin.Description;
         HasDescription = !string.IsNullOrWhiteSpace(coin.Description);
         Notes = coin.PersonalNotes;

@@ -31,7 +31,7 @@ namespace BanknoteDesk.App.ViewModels;
 /// </summary>
 public partial class DashboardViewModel : ViewModelBase
 {
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     private readonly IDashboardService _dashboard;
     private readonly BanknoteDesk.Core.Backup.IBackupService _backup;
@@ -138,18 +138,18 @@ public partial class DashboardViewModel : ViewModelBase
     {
         var s = await _dashboard.GetStatsAsync();
 
-        CollectionCount = s.CollectionCount.ToString("N0", Fr);
+        CollectionCount = s.CollectionCount.ToString("N0", Culture);
         // Zero and negative totals both display as "0 €".
-        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", Fr) + " €" : "0 €";
-        AuthorityCount = s.AuthorityCount.ToString("N0", Fr);
-        MintCount = s.MintCount.ToString("N0", Fr);
+        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", Culture) + " €" : "0 €";
+        AuthorityCount = s.AuthorityCount.ToString("N0", Culture);
+        MintCount = s.MintCount.ToString("N0", Culture);
         // The range is shown only when both bounds are known; a half-open range shows a dash.
         PeriodCovered = s.PeriodFrom is not null && s.PeriodTo is not null
             ? $"{s.PeriodFrom} – {s.PeriodTo}"
             : "—";
-        CatalogueProgress = s.CataloguePercent.ToString("N0", Fr) + " %";
-        CountriesRepresented = s.CountryCount.ToString("N0", Fr);
-        CatalogueCount = s.CatalogueTypeCount.ToString("N0", Fr);
+        CatalogueProgress = s.CataloguePercent.ToString("N0", Culture) + " %";
+        CountriesRepresented = s.CountryCount.ToString("N0", Culture);
+        CatalogueCount = s.CatalogueTypeCount.ToString("N0", Culture);
         IsCollectionEmpty = s.CollectionCount == 0;
         _basedOnCatalogue = s.BasedOnCatalogue;
         WidgetsSourceLabel = s.BasedOnCatalogue ? L.T("DashBasedOnCatalogue") : "";

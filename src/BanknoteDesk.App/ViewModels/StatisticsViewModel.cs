@@ -42,7 +42,7 @@ public partial class StatisticsViewModel : ViewModelBase
     /// Every count and amount is formatted with the localizer's current culture, so separators
     /// follow the UI language.
     /// </summary>
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     [ObservableProperty] private bool _isEmpty = true;
     [ObservableProperty] private string _collectionCount = "0";
@@ -72,14 +72,14 @@ public partial class StatisticsViewModel : ViewModelBase
     private async Task LoadAsync()
     {
         var coins = await _collection.GetAllAsync(default);
-        CatalogueCount = (await _catalogue.CountAsync(null, default)).ToString("N0", Fr);
+        CatalogueCount = (await _catalogue.CountAsync(null, default)).ToString("N0", Culture);
 
         IsEmpty = coins.Count == 0;
-        CollectionCount = coins.Count.ToString("N0", Fr);
+        CollectionCount = coins.Count.ToString("N0", Culture);
         // Null prices are skipped by the sum, and an empty or all-null collection yields null,
         // shown as 0.
-        PurchaseTotal = (coins.Sum(c => c.PurchasePrice) ?? 0).ToString("N0", Fr) + " €";
-        EstimatedTotal = (coins.Sum(c => c.EstimatedValue) ?? 0).ToString("N0", Fr) + " €";
+        PurchaseTotal = (coins.Sum(c => c.PurchasePrice) ?? 0).ToString("N0", Culture) + " €";
+        EstimatedTotal = (coins.Sum(c => c.EstimatedValue) ?? 0).ToString("N0", Culture) + " €";
 
         // Top autorités, pays, métal et dénomination : tout vient du type de catalogue de chaque objet.
         var auth = coins.Select(c => c.CatalogType?.IssuerLocalized).Where(NotEmpty).ToList()!;
@@ -88,8 +88,8 @@ public partial class StatisticsViewModel : ViewModelBase
         var countries = coins.Select(c => c.CatalogType?.CountryLocalized).Where(NotEmpty).ToList()!;
 
         // Distinct compares ordinally and case-sensitively, so spelling variants count separately.
-        AuthorityCount = auth.Distinct().Count().ToString("N0", Fr);
-        MintCount = countries.Distinct().Count().ToString("N0", Fr);
+        AuthorityCount = auth.Distinct().Count().ToString("N0", Culture);
+        MintCount = countries.Distinct().Count().ToString("N0", Culture);
 
         Fill(TopAuthorities, Bars(auth!, 6));
         Fill(ByMetal, Bars(coins.Select(c => c.CatalogType?.MaterialLocalized).Where(NotEmpty)!, 6));
@@ -116,7 +116,7 @@ public partial class StatisticsViewModel : ViewModelBase
         var yearMax = byYear.Count > 0 ? byYear.Max(x => x.Total) : 0m;
         ExpensesByYear.Clear();
         foreach (var y in byYear)
-            ExpensesByYear.Add(new StatBar(y.Year.ToString(), y.Total.ToString("N0", Fr) + " €",
+            ExpensesByYear.Add(new StatBar(y.Year.ToString(), y.Total.ToString("N0", Culture) + " €",
                 yearMax == 0 ? 0 : (double)(100 * y.Total / yearMax)));
     }
 
@@ -127,7 +127,7 @@ public partial class StatisticsViewModel : ViewModelBase
         // Every group has at least one item, so the maximum is at least 1; the fallback only
         // applies when there are no groups.
         var max = groups.Count > 0 ? groups.Max(x => x.Count) : 1;
-        return groups.Select(g => new StatBar(g.Key, g.Count.ToString(Fr), max == 0 ? 0 : g.Count * 100.0 / max)).ToList();
+        return groups.Select(g => new StatBar(g.Key, g.Count.ToString(Culture), max == 0 ? 0 : g.Count * 100.0 / max)).ToList();
     }
 
     private static void Fill(ObservableCollection<StatBar> target, List<StatBar> items)
