@@ -34,16 +34,16 @@ public partial class CoinTypeEditViewModel : ViewModelBase
     [ObservableProperty, NotifyPropertyChangedFor(nameof(HasObverseImage))] private string? _obverseImagePath;
     [ObservableProperty, NotifyPropertyChangedFor(nameof(HasReverseImage))] private string? _reverseImagePath;
 
-    [ObservableProperty] private string _authority = "";     // émetteur (issuer)
-    [ObservableProperty] private string _tribe = "";          // sous-émission/ère (subtitle)
+    [ObservableProperty] private string _title = "";         // titre
+    [ObservableProperty] private string _subtitle = "";       // sous-titre
     [ObservableProperty] private string _denomination = "";  // valeur
     [ObservableProperty] private string _material = "";      // métal
-    [ObservableProperty] private string _mint = "";           // émission (series)
-    [ObservableProperty] private string _region = "";         // pièce (primary subject)
+    [ObservableProperty] private string _series = "";         // série
+    [ObservableProperty] private string _primarySubject = ""; // sujet principal
     [ObservableProperty] private string _typeFormat = "";    // catégorie de pièce
-    [ObservableProperty] private string _weightText = "";     // largeur (mm)
-    [ObservableProperty] private string _diameterText = "";   // hauteur (mm)
-    [ObservableProperty] private string _axisText = "";       // filigrane
+    [ObservableProperty] private string _widthText = "";      // largeur (mm)
+    [ObservableProperty] private string _heightText = "";     // hauteur (mm)
+    [ObservableProperty] private string _watermarkText = "";  // filigrane
     [ObservableProperty] private string _dateFromText = ""; // début d'émission
     [ObservableProperty] private string _dateToText = "";   // fin d'émission
     [ObservableProperty] private string _description = "";  // résumé catalogue
@@ -109,17 +109,17 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         ObverseImagePath = obverse?.FilePath;
         ReverseImagePath = reverse?.FilePath;
 
-        Authority = type.Title ?? "";
-        Tribe = type.Subtitle ?? "";
+        Title = type.Title ?? "";
+        Subtitle = type.Subtitle ?? "";
         Denomination = type.DenominationDisplay ?? "";
         Material = CatalogTerms.Material(type.Material) ?? "";
-        Mint = type.SeriesName ?? "";
-        Region = type.PrimarySubject ?? "";
+        Series = type.SeriesName ?? "";
+        PrimarySubject = type.PrimarySubject ?? "";
         TypeFormat = type.TypeName ?? "";
         // Widths are written in fr-FR so they read back through ParseInt with the same culture.
-        WeightText = type.WidthMm?.ToString(Fr) ?? "";
-        DiameterText = type.HeightMm?.ToString(Fr) ?? "";
-        AxisText = type.WatermarkDescription ?? "";
+        WidthText = type.WidthMm?.ToString(Fr) ?? "";
+        HeightText = type.HeightMm?.ToString(Fr) ?? "";
+        WatermarkText = type.WatermarkDescription ?? "";
         DateFromText = type.IssueStartDate ?? "";
         DateToText = type.IssueEndDate ?? "";
         Description = type.CatalogSummary ?? "";
@@ -138,16 +138,16 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         var type = new BanknoteType
         {
             Id = _id,
-            Title = NullIfEmpty(Authority) ?? "",
-            Subtitle = NullIfEmpty(Tribe),
+            Title = NullIfEmpty(Title) ?? "",
+            Subtitle = NullIfEmpty(Subtitle),
             DenominationDisplay = NullIfEmpty(Denomination),
             Material = CatalogTerms.MaterialFromDisplay(NullIfEmpty(Material)),
-            SeriesName = NullIfEmpty(Mint),
-            PrimarySubject = NullIfEmpty(Region),
+            SeriesName = NullIfEmpty(Series),
+            PrimarySubject = NullIfEmpty(PrimarySubject),
             TypeName = NullIfEmpty(TypeFormat),
-            WidthMm = ParseInt(WeightText),
-            HeightMm = ParseInt(DiameterText),
-            WatermarkDescription = NullIfEmpty(AxisText),
+            WidthMm = ParseInt(WidthText),
+            HeightMm = ParseInt(HeightText),
+            WatermarkDescription = NullIfEmpty(WatermarkText),
         IssueStartDate = NullIfEmpty(DateFromText),
         IssueEndDate = NullIfEmpty(DateToText),
             CatalogSummary = NullIfEmpty(Description),

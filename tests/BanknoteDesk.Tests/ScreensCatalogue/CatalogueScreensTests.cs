@@ -98,7 +98,7 @@ public sealed class CatalogueScreensTests : IDisposable
         var id = TypeId("5 nouveaux francs Victor Hugo");
         var edit = CoinTypeEditViewModel.Create(_sp, id);
         await Until(() => edit.HasReverseImage);
-        edit.Authority = "5 NF Victor Hugo";
+        edit.Title = "5 NF Victor Hugo";
         Assert.Equal("141", edit.ReferencePrimary);
         edit.ReferencePrimary = "141 bis";
         edit.RemoveReverseCommand.Execute(null);
