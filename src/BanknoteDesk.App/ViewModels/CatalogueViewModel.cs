@@ -117,7 +117,7 @@ public partial class CatalogueViewModel : ViewModelBase
     [ObservableProperty] private string _detailDescription = "";
     [ObservableProperty] private bool _hasDetailDescription;
     [ObservableProperty] private string _detailAuthority = "—";
-    [ObservableProperty] private string _detailMint = "—";
+    [ObservableProperty] private string _detailCountry = "—";
     [ObservableProperty] private string _detailDate = "—";
     [ObservableProperty] private string _detailMaterial = "—";
     [ObservableProperty] private string _detailReference = "—";
@@ -540,7 +540,7 @@ public partial class CatalogueViewModel : ViewModelBase
             new[] { t.DenominationLocalized, CoinFormat.DateRange(t.IssueStartDate, t.IssueEndDate) }
                 .Where(s => !string.IsNullOrWhiteSpace(s)));
         DetailAuthority = Dash(t.IssuerLocalized);
-        DetailMint = Dash(t.CountryLocalized);
+        DetailCountry = Dash(t.CountryLocalized);
         DetailDate = Dash(CoinFormat.DateRange(t.IssueStartDate, t.IssueEndDate));
         DetailMaterial = Dash(t.MaterialLocalized);
         DetailReference = Dash(t.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);

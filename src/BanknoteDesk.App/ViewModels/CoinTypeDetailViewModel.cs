@@ -38,14 +38,14 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     [ObservableProperty] private string _title = "";
     [ObservableProperty] private string _subtitle = "";
     [ObservableProperty] private string _authority = "—";
-    [ObservableProperty] private string _mint = "—";
+    [ObservableProperty] private string _country = "—";
     [ObservableProperty] private string _date = "—";
     [ObservableProperty] private string _material = "—";
     [ObservableProperty] private string _denomination = "—";
     [ObservableProperty] private string _typeFormat = "—";
-    [ObservableProperty] private string _weight = "—";
-    [ObservableProperty] private string _diameter = "—";
-    [ObservableProperty] private string _axis = "—";
+    [ObservableProperty] private string _dimensions = "—";
+    [ObservableProperty] private string _height = "—";
+    [ObservableProperty] private string _watermark = "—";
     [ObservableProperty] private string _referencePrimary = "—";
     [ObservableProperty] private string? _obverseLegend;
     [ObservableProperty] private string? _reverseLegend;
@@ -143,16 +143,16 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         Subtitle = CoinFormat.DateRange(t.IssueStartDate, t.IssueEndDate);
 
         Authority = Dash(t.IssuerLocalized);
-        Mint = Dash(t.CountryLocalized);
+        Country = Dash(t.CountryLocalized);
         Date = Dash(CoinFormat.DateRange(t.IssueStartDate, t.IssueEndDate));
         Material = Dash(t.MaterialLocalized);
         Denomination = Dash(t.DenominationLocalized);
         TypeFormat = Dash(t.TypeNameLocalized ?? t.SeriesLocalized);
         // Both dimensions must be present. A type with only a height shows "—" here, while
-        // Diameter below still shows the height.
-        Weight = t.WidthMm.HasValue && t.HeightMm.HasValue ? $"{t.WidthMm} × {t.HeightMm} mm" : "—";
-        Diameter = t.HeightMm.HasValue ? $"{t.HeightMm} mm" : "—";
-        Axis = Dash(t.WatermarkDescription);
+        // Height below still shows the height.
+        Dimensions = t.WidthMm.HasValue && t.HeightMm.HasValue ? $"{t.WidthMm} × {t.HeightMm} mm" : "—";
+        Height = t.HeightMm.HasValue ? $"{t.HeightMm} mm" : "—";
+        Watermark = Dash(t.WatermarkDescription);
         // Only the first reference number is shown as primary, so the order of ReferenceNumbers
         // decides which one appears.
         ReferencePrimary = Dash(t.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);

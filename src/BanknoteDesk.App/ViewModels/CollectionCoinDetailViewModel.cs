@@ -25,11 +25,11 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
     [ObservableProperty] private string _inventory = "—";
     [ObservableProperty] private string _authority = "—";
     [ObservableProperty] private string _denomination = "—";
-    [ObservableProperty] private string _mint = "—";
+    [ObservableProperty] private string _country = "—";
     [ObservableProperty] private string _date = "—";
     [ObservableProperty] private string _material = "—";
-    [ObservableProperty] private string _weight = "—";
-    [ObservableProperty] private string _axis = "—";
+    [ObservableProperty] private string _dimensions = "—";
+    [ObservableProperty] private string _watermark = "—";
     [ObservableProperty] private string _grade = "—";
     [ObservableProperty] private string _reference = "—";
     [ObservableProperty] private string? _obverseImagePath;
@@ -99,11 +99,11 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         // Unlike the other fields this does not go through Dash, so an empty or whitespace nominal
         // value shows as blank rather than "—".
         Denomination = coin.Denomination ?? t?.DenominationLocalized ?? "—";
-        Mint = Dash(t?.CountryLocalized);
+        Country = Dash(t?.CountryLocalized);
         Date = Dash(!string.IsNullOrWhiteSpace(coin.PrintedDate) ? coin.PrintedDate : CoinFormat.DateRange(t?.IssueStartDate, t?.IssueEndDate));
         Material = Dash(CatalogTerms.Material(coin.Material) ?? t?.MaterialLocalized);
-        Weight = Dash(t?.WidthMm is { } w && t.HeightMm is { } h ? $"{w} × {h} mm" : null);
-        Axis = Dash(t?.WatermarkDescription);
+        Dimensions = Dash(t?.WidthMm is { } w && t.HeightMm is { } h ? $"{w} × {h} mm" : null);
+        Watermark = Dash(t?.WatermarkDescription);
         Grade = Dash(CatalogTerms.Grade(coin.GradeCode));
         Reference = Dash(t?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);
         // Amounts use two decimals in the current UI culture, e.g. 7.5 shows as "7,50" under a
