@@ -77,7 +77,7 @@ public static class CoinFormat
         return i.Length != 0 ? $"{t} — {i}" : t;
     }
 
-    public static string IssuerAndDate(string? country, string? from, string? to)
+    public static string CountryAndDate(string? country, string? from, string? to)
     {
         var date = DateRange(from, to);
         return !string.IsNullOrWhiteSpace(country) && !string.IsNullOrWhiteSpace(date)

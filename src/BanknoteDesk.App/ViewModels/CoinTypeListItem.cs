@@ -7,7 +7,7 @@ using System.Linq;
 namespace BanknoteDesk.App.ViewModels
 {
     // Table row for the "Coin types" section: image, authority, denomination,
-    // mint · date, reference, material.
+    // country, date, reference, material.
     public partial class CoinTypeListItem : ObservableObject
     {
         [ObservableProperty] private bool _isSelected;
@@ -20,7 +20,7 @@ namespace BanknoteDesk.App.ViewModels
         public string Authority { get; }
         public string Denomination { get; }
         public string DisplayTitle { get; }
-        public string MintAndDate { get; }
+        public string CountryAndDate { get; }
         public string Reference { get; }
         public string Material { get; }
         public string CultureLabel { get; }
@@ -47,7 +47,7 @@ namespace BanknoteDesk.App.ViewModels
             DisplayTitle = !string.IsNullOrWhiteSpace(t.Title)
                 ? t.TitleLocalized
                 : (t.DenominationLocalized ?? Services.L.T("PdfBanknoteType"));
-            MintAndDate = CoinFormat.IssuerAndDate(t.CountryLocalized, t.IssueStartDate, t.IssueEndDate);
+            CountryAndDate = CoinFormat.CountryAndDate(t.CountryLocalized, t.IssueStartDate, t.IssueEndDate);
             // Only the first reference number is shown. Empty text when there are none.
             Reference = t.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber ?? "";
             Material = t.MaterialLocalized ?? "";

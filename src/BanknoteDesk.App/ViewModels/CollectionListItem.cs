@@ -13,7 +13,7 @@ public class CollectionListItem
     public string Authority { get; }
     public string DisplayTitle { get; }
     public string Denomination { get; }
-    public string MintAndDate { get; }
+    public string CountryAndDate { get; }
     public string Grade { get; }
     public bool IsFavorite { get; }
     public string? ObverseImagePath { get; }
@@ -38,7 +38,7 @@ public class CollectionListItem
         var date = !string.IsNullOrWhiteSpace(c.PrintedDate) ? c.PrintedDate
             : CoinFormat.DateRange(bt?.IssueStartDate, bt?.IssueEndDate);
         // Blank parts are dropped, so there is no stray comma when country or date is missing.
-        MintAndDate = string.Join(", ", new[]
+        CountryAndDate = string.Join(", ", new[]
         {
             bt?.CountryLocalized, date
         }.Where(s => !string.IsNullOrWhiteSpace(s)));

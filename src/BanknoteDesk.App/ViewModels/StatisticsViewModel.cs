@@ -50,7 +50,7 @@ public partial class StatisticsViewModel : ViewModelBase
     [ObservableProperty] private string _estimatedTotal = "0 €";
     [ObservableProperty] private string _catalogueCount = "0";
     [ObservableProperty] private string _authorityCount = "0";
-    [ObservableProperty] private string _mintCount = "0";
+    [ObservableProperty] private string _countryCount = "0";
 
     public ObservableCollection<PeriodSlice> ByPeriod { get; } = new();
     public ObservableCollection<StatBar> ByMetal { get; } = new();
@@ -89,7 +89,7 @@ public partial class StatisticsViewModel : ViewModelBase
 
         // Distinct compares ordinally and case-sensitively, so spelling variants count separately.
         AuthorityCount = auth.Distinct().Count().ToString("N0", Culture);
-        MintCount = countries.Distinct().Count().ToString("N0", Culture);
+        CountryCount = countries.Distinct().Count().ToString("N0", Culture);
 
         Fill(TopAuthorities, Bars(auth!, 6));
         Fill(ByMetal, Bars(coins.Select(c => c.CatalogType?.MaterialLocalized).Where(NotEmpty)!, 6));
