@@ -43,14 +43,14 @@ public partial class CatalogueViewModel : ViewModelBase
     [ObservableProperty] private bool _canNext;
     [ObservableProperty] private bool _isBusy;
 
-    private static readonly BanknoteCategory[] CultureOrder =
+    private static readonly BanknoteCategory[] CategoryOrder =
     {
         BanknoteCategory.BanqueDeFrance, BanknoteCategory.Tresor, BanknoteCategory.Assignat,
         BanknoteCategory.NationalIssue, BanknoteCategory.Exceptional, BanknoteCategory.EssaySpecimen,
     };
 
-    private readonly Dictionary<string, BanknoteCategory> CultureMap =
-        CultureOrder.ToDictionary(c => CatalogTerms.Category(c), c => c);
+    private readonly Dictionary<string, BanknoteCategory> CategoryMap =
+        CategoryOrder.ToDictionary(c => CatalogTerms.Category(c), c => c);
 
     public ObservableCollection<CountryOption> CountryOptions { get; } = new();
 
@@ -83,11 +83,11 @@ public partial class CatalogueViewModel : ViewModelBase
         _ => 25,
     };
 
-    private static string AllCultures => L.T("CatAllCategories");
-    public ObservableCollection<string> CultureOptions { get; } = new(
-        new[] { AllCultures }.Concat(CultureOrder.Select(c => CatalogTerms.Category(c))));
+    private static string AllCategories => L.T("CatAllCategories");
+    public ObservableCollection<string> CategoryOptions { get; } = new(
+        new[] { AllCategories }.Concat(CategoryOrder.Select(c => CatalogTerms.Category(c))));
 
-    [ObservableProperty] private string _selectedCulture = L.T("CatAllCategories");
+    [ObservableProperty] private string _selectedCategory = L.T("CatAllCategories");
 
     private static string AllMaterials => L.T("CatAllMaterials");
     public ObservableCollection<string> MaterialOptions { get; } = new() { AllMaterials };
@@ -309,7 +309,7 @@ public partial class CatalogueViewModel : ViewModelBase
     }
 
     partial void OnQueryChanged(string value) { _page = 0; DebouncedReload(); }
-    partial void OnSelectedCultureChanged(string value) { _page = 0; _ = ReloadAsync(); }
+    partial void OnSelectedCategoryChanged(string value) { _page = 0; _ = ReloadAsync(); }
     partial void OnSelectedMaterialChanged(string value) { _page = 0; _ = ReloadAsync(); }
     partial void OnSelectedDenominationChanged(string value) { _page = 0; _ = ReloadAsync(); }
     partial void OnSelectedAuthorityOptionChanged(AuthorityOption? value) { _page = 0; _ = ReloadAsync(); }
@@ -354,10 +354,10 @@ public partial class CatalogueViewModel : ViewModelBase
     {
         // An issuer option that carries its own category or period filter overrides the separate
         // category and period choices.
-        var culture = SelectedAuthorityOption?.CultureFilter
-                      ?? (CultureMap.TryGetValue(SelectedCulture, out var c) ? c : (BanknoteCategory?)null);
+        var category = SelectedAuthorityOption?.CategoryFilter
+                       ?? (CategoryMap.TryGetValue(SelectedCategory, out var c) ? c : (BanknoteCategory?)null);
         return new CatalogueFilter(
-            Category: culture,
+            Category: category,
             Country: SelectedCountryValue, Issuer: SelectedAuthorityValue,
             Denomination: SelectedDenomination == AllDenominations ? null : DenominationFromDisplay(SelectedDenomination),
             Period: SelectedAuthorityOption?.PeriodFilter
@@ -395,7 +395,7 @@ public partial class CatalogueViewModel : ViewModelBase
         // Each assignment below fires its own change handler, so a reset can start several
         // reloads. The token keeps only the last one's results.
         SelectedCountryOption = CountryOptions.FirstOrDefault();
-        SelectedCulture = AllCultures;
+        SelectedCategory = AllCategories;
         SelectedMaterial = AllMaterials;
         SelectedDenomination = AllDenominations;
         SelectedAuthorityOption = AuthorityOptions.FirstOrDefault();

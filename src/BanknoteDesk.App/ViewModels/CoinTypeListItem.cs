@@ -23,7 +23,7 @@ namespace BanknoteDesk.App.ViewModels
         public string CountryAndDate { get; }
         public string Reference { get; }
         public string Material { get; }
-        public string CultureLabel { get; }
+        public string CategoryLabel { get; }
         public string? ObverseImagePath { get; }
         public string? ReverseImagePath { get; }
 
@@ -51,7 +51,7 @@ namespace BanknoteDesk.App.ViewModels
             // Only the first reference number is shown. Empty text when there are none.
             Reference = t.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber ?? "";
             Material = t.MaterialLocalized ?? "";
-            CultureLabel = CatalogTerms.Category(t.BanknoteCategory);
+            CategoryLabel = CatalogTerms.Category(t.BanknoteCategory);
             // Writes the backing field so construction raises no change notifications.
             // WishlistLabel still reads correctly because it is computed on each read.
             _isWanted = wanted;

@@ -13,17 +13,17 @@ namespace BanknoteDesk.App.ViewModels;
 public record AuthorityOption(
     string Text,
     bool IsHeader,
-    BanknoteCategory? CultureFilter = null,
+    BanknoteCategory? CategoryFilter = null,
     string? PeriodFilter = null)
 {
     /// <summary>Libellé canonique traduit via CatalogTerms (fallback sur Text).</summary>
     public string Display => CatalogTerms.Issuer(Text) ?? Text;
 
     /// <summary>
-    /// Un en-tête sans culture ni période n'est pas sélectionnable ;
+    /// Un en-tête sans catégorie ni période n'est pas sélectionnable ;
     /// toutes les autres options le sont.
     /// </summary>
-    public bool IsSelectable => !IsHeader || CultureFilter != null || PeriodFilter != null;
+    public bool IsSelectable => !IsHeader || CategoryFilter != null || PeriodFilter != null;
 }
 
 /// <summary>Une option du filtre par pays du catalogue.</summary>
