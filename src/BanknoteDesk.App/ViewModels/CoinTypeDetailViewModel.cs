@@ -191,7 +191,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         PeriodLabel = PeriodOf(t);
         GroupLabel = GroupNameOf(t);
 
-        // Onglet Image : recto = MediaAsset.FilePath (Side = Obverse).
+        // Onglet Image : recto = MediaAsset.FilePath (Side = Front).
         var img = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? t.Media.FirstOrDefault();
         var rev = t.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);
         if (img != null)

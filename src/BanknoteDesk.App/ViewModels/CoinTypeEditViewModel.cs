@@ -102,7 +102,7 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         // "20 francs" rather than "20 francs — ".
         TypeSubtitle = string.Join(" — ", new[] { type.DenominationLocalized, type.CountryLocalized }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
-        // When no medium is marked Obverse, the first medium of any side is shown on the front, so
+        // When no medium is marked Front, the first medium of any side is shown on the front, so
         // a single unlabelled picture still appears.
         var obverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Front) ?? type.Media.FirstOrDefault();
         var reverse = type.Media.FirstOrDefault(i => i.Side == BanknoteSide.Back);

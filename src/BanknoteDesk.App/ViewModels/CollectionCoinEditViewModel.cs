@@ -406,7 +406,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     private async Task Save()
     {
         await _loading;
-        // ForSale wins over IsOwned. An owned item saves as InCollection, so a loaded InValidation
+        // ForSale wins over IsOwned. An owned item saves as Collection, so a loaded Duplicate
         // status is not kept through save.
         var status = IsForSale
             ? CollectionStatus.ForSale
