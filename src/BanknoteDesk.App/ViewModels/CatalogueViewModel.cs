@@ -462,10 +462,9 @@ public partial class CatalogueViewModel : ViewModelBase
                 return;
             }
 
-            var size = pageSize;
             // This gives at least one page, even when nothing matches. For example, 230 types at
             // 25 per page gives 10 pages. With the "all" size, int.MaxValue gives a single page.
-            var pages = Math.Max(1, (int)Math.Ceiling(_total / (double)size));
+            var pages = Math.Max(1, (int)Math.Ceiling(_total / (double)pageSize));
             ResultSummary = _total.ToString("N0", Localizer.Current.Culture) + " " + L.T("CatTypesInCatalogue");
             PageInfo = pages == 1 ? $"{Items.Count} {L.T("CatShown")}" : L.F("CatPageOf", _page + 1, pages);
             CanPrev = _page > 0;
