@@ -111,12 +111,12 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private bool _zoomVisible;
     [ObservableProperty] private string? _zoomImagePath;
     [ObservableProperty] private string _featuredAuthority = "—";
-    [ObservableProperty] private string _featuredMint = "—";
+    [ObservableProperty] private string _featuredCountry = "—";
     [ObservableProperty] private string _featuredDate = "—";
     [ObservableProperty] private string _featuredMaterial = "—";
-    [ObservableProperty] private string _featuredWeight = "—";
-    [ObservableProperty] private string _featuredDiameter = "—";
-    [ObservableProperty] private string _featuredAxis = "—";
+    [ObservableProperty] private string _featuredDimensions = "—";
+    [ObservableProperty] private string _featuredHeight = "—";
+    [ObservableProperty] private string _featuredWatermark = "—";
     [ObservableProperty] private string _featuredGrade = "—";
     [ObservableProperty] private string _featuredReference = "—";
     [ObservableProperty] private string _featuredPosition = "";
@@ -292,12 +292,12 @@ public partial class DashboardViewModel : ViewModelBase
         FeaturedTitle = f.Title;
         FeaturedSubtitle = f.Subtitle;
         FeaturedAuthority = Dash(f.Authority);
-        FeaturedMint = Dash(f.Mint);
+        FeaturedCountry = Dash(f.Country);
         FeaturedDate = Dash(f.DateText);
         FeaturedMaterial = Dash(f.Material);
-        FeaturedWeight = Dash(f.WeightText);
-        FeaturedDiameter = Dash(f.DiameterText);
-        FeaturedAxis = Dash(f.AxisText);
+        FeaturedDimensions = Dash(f.DimensionsText);
+        FeaturedHeight = Dash(f.HeightText);
+        FeaturedWatermark = Dash(f.WatermarkText);
         FeaturedGrade = "—";
         FeaturedReference = Dash(f.Reference);
         FeaturedObverseLegend = f.ObverseLegend;
@@ -435,17 +435,17 @@ public partial class DashboardViewModel : ViewModelBase
         _featuredCollectionCoinId = _basedOnCatalogue ? null : item.CollectionCoinId;
         FeaturedTitle = string.IsNullOrWhiteSpace(item.Authority) ? L.T("DashBanknote") : item.Authority;
         FeaturedSubtitle = string.Join(" — ",
-            new[] { item.Denomination, item.Mint, CoinFormat.DateRange(item.DateFrom, item.DateTo) }
+            new[] { item.Denomination, item.Country, CoinFormat.DateRange(item.DateFrom, item.DateTo) }
                 .Where(s => !string.IsNullOrWhiteSpace(s)));
 
         // Champs disponibles tout de suite — la bande d'acquisitions les connaît déjà.
         FeaturedAuthority = Dash(item.Authority);
-        FeaturedMint = Dash(item.Mint);
+        FeaturedCountry = Dash(item.Country);
         FeaturedDate = Dash(CoinFormat.DateRange(item.DateFrom, item.DateTo));
         FeaturedMaterial = "—";
-        FeaturedWeight = "—";
-        FeaturedDiameter = "—";
-        FeaturedAxis = "—";
+        FeaturedDimensions = "—";
+        FeaturedHeight = "—";
+        FeaturedWatermark = "—";
         FeaturedGrade = "—";
         FeaturedReference = "—";
         FeaturedObverseLegend = null;
@@ -489,14 +489,14 @@ public partial class DashboardViewModel : ViewModelBase
                 !string.IsNullOrWhiteSpace(c.PrintedDate) ? c.PrintedDate : CoinFormat.DateRange(banknote?.IssueStartDate, banknote?.IssueEndDate) }
                 .Where(s => !string.IsNullOrWhiteSpace(s)));
         FeaturedAuthority = Dash(FirstNonEmpty(banknote?.IssuerLocalized, banknote?.TitleLocalized));
-        FeaturedMint = Dash(banknote?.CountryLocalized);
+        FeaturedCountry = Dash(banknote?.CountryLocalized);
         FeaturedDate = Dash(!string.IsNullOrWhiteSpace(c.PrintedDate)
             ? c.PrintedDate
             : CoinFormat.DateRange(banknote?.IssueStartDate, banknote?.IssueEndDate));
         FeaturedMaterial = Dash(banknote?.MaterialLocalized);
-        FeaturedWeight = banknote?.WidthMm is { } l && banknote.HeightMm is { } h ? $"{l} × {h} mm" : "—";
-        FeaturedDiameter = banknote?.HeightMm is { } d ? $"{d} mm" : "—";
-        FeaturedAxis = Dash(banknote?.WatermarkDescription);
+        FeaturedDimensions = banknote?.WidthMm is { } l && banknote.HeightMm is { } h ? $"{l} × {h} mm" : "—";
+        FeaturedHeight = banknote?.HeightMm is { } d ? $"{d} mm" : "—";
+        FeaturedWatermark = Dash(banknote?.WatermarkDescription);
         FeaturedGrade = Dash(BanknoteDesk.Core.CatalogTerms.Grade(c.GradeCode));
         FeaturedReference = Dash(banknote?.ReferenceNumbers.FirstOrDefault()?.ReferenceNumber);
         FeaturedObverseLegend = banknote?.FrontDescription;

@@ -31,7 +31,7 @@ public record RecentAcquisition(
     Guid CollectionCoinId,
     string? Authority,
     string? Denomination,
-    string? Mint,
+    string? Country,
     int? DateFrom,
     int? DateTo,
     DateTime CreatedAt,

@@ -9,7 +9,7 @@ public record FeaturedCoin(
     string Title,
     string Subtitle,
     string Authority,
-    string Mint,
+    string Country,
     string DateText,
     string Material,
     string Reference,
@@ -19,6 +19,6 @@ public record FeaturedCoin(
     string ObverseImagePath,
     string ReverseImagePath,
     string? TypeFormat = null,
-    string? WeightText = null,
-    string? DiameterText = null,
-    string? AxisText = null);
+    string? DimensionsText = null,
+    string? HeightText = null,
+    string? WatermarkText = null);

@@ -45,12 +45,12 @@ public sealed class DashboardServiceTests : IDisposable
         // Newest first; own photo, else the catalogue front, else nothing.
         Assert.Equal(new[] { (free, (string?)null), (ch10, "own.jpg"), (f100, "f100-front.jpg") },
             s.RecentAcquisitions.Select(r => (r.CollectionCoinId, r.ThumbnailPath)));
-        Assert.Equal((1959, "France"), (s.RecentAcquisitions[2].DateFrom, s.RecentAcquisitions[2].Mint));
+        Assert.Equal((1959, "France"), (s.RecentAcquisitions[2].DateFrom, s.RecentAcquisitions[2].Country));
 
         var f = s.Featured!;
         Assert.Equal((F100, "f100-front.jpg", "f100-back.jpg", "1959 – 1964", "172 × 92 mm"),
-            (f.Id, f.ObverseImagePath, f.ReverseImagePath, f.DateText, f.WeightText));
-        Assert.Equal(("100 francs — Banque de France — 1959 – 1964", "France", "F.37"), (f.Subtitle, f.Mint, f.Reference));
+            (f.Id, f.ObverseImagePath, f.ReverseImagePath, f.DateText, f.DimensionsText));
+        Assert.Equal(("100 francs — Banque de France — 1959 – 1964", "France", "F.37"), (f.Subtitle, f.Country, f.Reference));
     }
 
     [Fact]
@@ -64,7 +64,7 @@ public sealed class DashboardServiceTests : IDisposable
         Assert.Null(await _d.Get<IDashboardService>().GetFeaturedAsync(Guid.NewGuid()));
         // A note without pictures: no images, date from its start alone.
         var t = (await _d.Get<IDashboardService>().GetFeaturedAsync(T100))!;
-        Assert.Equal(((string?)null, "1871", (string?)null), (t.ObverseImagePath, t.DateText, t.WeightText));
+        Assert.Equal(((string?)null, "1871", (string?)null), (t.ObverseImagePath, t.DateText, t.DimensionsText));
         // A blank start: the end date stands alone.
         using (var db = _d.Get<CatalogDbContext>())
         {
