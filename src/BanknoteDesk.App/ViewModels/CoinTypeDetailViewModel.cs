@@ -13,7 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BanknoteDesk.App.ViewModels;
 
-/// <summary>Fiche détaillée d'un type de pièce — replica du design "Detail" (coin-detail.jsx).</summary>
+/// <summary>Fiche détaillée d'un type de pièce.</summary>
 public partial class CoinTypeDetailViewModel : ViewModelBase
 {
     private readonly Guid _id;
